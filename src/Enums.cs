@@ -29,5 +29,7 @@ namespace Telerik.Forums
         ThreadLocked,
         PostVisible,
         PostHidden,
+        PostPending = PostHidden,
+        PostModerated = PostHidden,
     }
 }

@@ -171,13 +171,9 @@ namespace Telerik.Forums
 			return this.Provider.CreateForum();
 		}
 
-		/// <summary>
-		/// Calls itself with the same arguments, so any call to this overload recurses until the
-		/// stack overflows.
-		/// </summary>
 		public IForum CreateForum(ICategory category, string name, bool denyAnonymous, bool moderatePosts)
 		{
-			return this.CreateForum(category, name, denyAnonymous, moderatePosts);
+			return this.Provider.CreateForum(category, name, denyAnonymous, moderatePosts, ForumStatus.Visible);
 		}
 		
 		public IForum CreateForum(Guid categoryID, string name, bool denyAnonymous, bool moderatePosts, ForumStatus status)

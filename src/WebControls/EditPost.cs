@@ -8,7 +8,6 @@ namespace Telerik.Forums.WebControls
 	using System.Web.UI.WebControls;
 	using Telerik.Cms.Engine;
 	using Telerik.Cms.Web.UI;
-	using Telerik.Forums.Controls;
 	using Telerik.Framework.Web;
 	using Telerik.Security.Permissions;
 	using Telerik.Web.UI;

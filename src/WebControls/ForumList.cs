@@ -9,7 +9,6 @@ using System.Data;
 
 using Telerik.Forums.Resources;
 using Telerik.Framework.Web;
-using Telerik.Cms.Engine.Configuration.Design;
 using Telerik.Cms.Web.UI;
 
 namespace Telerik.Forums.WebControls

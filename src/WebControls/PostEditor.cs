@@ -7,12 +7,8 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Telerik.Cms.Web.UI;
 using Telerik.Forums.Resources;
-using Telerik.Framework.Globalization;
-using Telerik.Framework.Globalization.Web;
 using Telerik.Framework.Web;
-using Telerik.Framework.Web.WebControls;
 using Telerik.Security.Permissions;
-using Telerik.Security.Permissions.Web.UI;
 using Telerik.Web.UI;
 
 #endregion

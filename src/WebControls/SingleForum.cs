@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 
 using Telerik.Cms.Web.UI;
 using Telerik.Framework.Web;
-using Telerik.Framework.Web.Design;
 using Telerik.Security.Permissions;
 using Telerik.Security.WebControls;
 using Telerik.Web;

@@ -13,7 +13,6 @@ namespace Telerik.Forums.WebControls.Admin
 	using Telerik.Security.Permissions;
 	using Telerik.Security;
 	using Telerik.Forums.Security;
-	using Telerik.Forums.Services;
 	using Telerik.Rss;
 	using DateTimeHelper = Telerik.Cms.DateTimeHelper;
 	using ControlUtils = Telerik.Framework.Web.ControlUtils;
@@ -253,7 +252,7 @@ namespace Telerik.Forums.WebControls.Admin
 			else
 			{
 				ForumManager m = new ForumManager(providerName);
-				Forum forum = m.GetForum(cp.SelectedForumId);
+				IForum forum = m.GetForum(cp.SelectedForumId);
 
                 ctnCommandPanel.ForumsCommands.Visible = false;
 

@@ -14,7 +14,6 @@ using Telerik.Security;
 using Telerik.Security.WebControls;
 using System.Collections.Generic;
 using Telerik.Forums.Resources;
-using Telerik.Forums.Resources.Admin;
 using Telerik.Web.UI;
 using Telerik.Cms.Web;
 using Telerik.Cms.Web.UI;
@@ -1156,7 +1155,7 @@ namespace Telerik.Forums.WebControls.Admin
                             cntCategories.Message.Mode = MessageMode.Success;
                             DisplayMode = Display.AllCategories;
                         }
-                        catch ( SqlException )
+                        catch ( System.Data.Common.DbException )
                         {
                             cntCategories.Message.Message = Messages.DuplicateCategory;
                             cntCategories.Message.Mode = MessageMode.Error;
@@ -1505,7 +1504,7 @@ namespace Telerik.Forums.WebControls.Admin
                             cntCategories.Message.Message = Messages.RenameSuccess;
                             cntCategories.Message.Mode = MessageMode.Success;
                         }
-                        catch ( SqlException )
+                        catch ( System.Data.Common.DbException )
                         {
                             cntCategories.Message.Message = Messages.DuplicateCategory;
                             cntCategories.Message.Mode = MessageMode.Error;

@@ -10,7 +10,7 @@ namespace Telerik.Forums.WebControls.Admin
 		/// Initializes a new instance of the <see cref="ForumListToolboxItem"/> class.
 		/// </summary>
 		public ForumListToolboxItem()
-            : base(typeof(Telerik.Forums.WebControls.Admin.ForumList))
+            : base(typeof(Telerik.Forums.WebControls.ForumList))
         {
             this.DisplayName = Telerik.Forums.Resources.Messages.ForumList_DisplayName;
             this.Description = Telerik.Forums.Resources.Messages.ForumList_Description;

@@ -4,7 +4,6 @@ using System.Text;
 using Telerik.Framework.Rss;
 using System.Reflection;
 using System.ComponentModel;
-using Telerik.Framework.Web.UI;
 using System.Web.UI;
 using Telerik.Web.UI;
 using System.Web.UI.WebControls;
@@ -18,7 +17,6 @@ using Telerik.Security.Permissions;
 using Telerik.Forums.Configuration;
 using Telerik.Rss;
 using Telerik.Cms.Engine;
-using Telerik.Cms.Web.UI.Design;
 
 
 namespace Telerik.Forums.WebControls.Rss
