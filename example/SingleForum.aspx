@@ -1,0 +1,11 @@
+<%@ Page Language="C#" %>
+<!DOCTYPE html>
+<html>
+<head><title>Forum</title></head>
+<body>
+    <form id="form1" runat="server">
+        <p><a href="Forums.aspx">Forums</a> | <a href="ForumList.aspx">Forum list</a> | <a href="Login.aspx">Sign in</a> | <%= User.Identity.IsAuthenticated ? User.Identity.Name : "anonymous" %></p>
+        <forums:SingleForum ID="singleForum" runat="server" AllForumsPage="~/ForumList.aspx" SingleThreadPage="~/SingleThread.aspx" EditPostPage="~/EditPost.aspx" />
+    </form>
+</body>
+</html>
