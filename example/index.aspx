@@ -8,6 +8,8 @@
     <ul>
         <li><a href="Forums.aspx">Forums (all in one)</a></li>
         <li><a href="ForumList.aspx">Forum list</a></li>
+        <li><a href="Dashboard.aspx">Dashboard</a> (dashboard items, forum settings, my recent items)</li>
+        <li><a href="RssSettings.aspx">RSS channel settings</a> and <a href="Rss.ashx">its feed</a></li>
     </ul>
 </body>
 </html>

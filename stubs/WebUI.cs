@@ -20,10 +20,41 @@ namespace Telerik.Framework.Web
                 Page page = HttpContext.Current == null ? null : HttpContext.Current.Handler as Page;
                 if (page != null)
                 {
-                    return page.LoadTemplate(path);
+                    return new LoadedTemplate(page, page.LoadTemplate(path));
                 }
             }
             return new T();
+        }
+
+        /// <summary>
+        /// Builds the loaded user control's tree when it is instantiated, as ASP.NET on .NET Framework
+        /// does (Mono builds it only at the control's Init), so a container finds the template's
+        /// controls before the container is added to the page.
+        /// </summary>
+        private sealed class LoadedTemplate : ITemplate
+        {
+            private readonly Page page;
+            private readonly ITemplate template;
+
+            public LoadedTemplate(Page page, ITemplate template)
+            {
+                this.page = page;
+                this.template = template;
+            }
+
+            public void InstantiateIn(Control container)
+            {
+                int first = container.Controls.Count;
+                this.template.InstantiateIn(container);
+                for (int i = first; i < container.Controls.Count; i++)
+                {
+                    UserControl control = container.Controls[i] as UserControl;
+                    if (control != null)
+                    {
+                        control.InitializeAsUserControl(this.page);
+                    }
+                }
+            }
         }
     }
 }

@@ -370,7 +370,7 @@ namespace Telerik.Forums.WebControls.Rss
 
             // The current value is turned into an invariant string and passed as the dialog's
             // starting value.
-            defValue = property.Converter.ConvertToInvariantString(this);
+            defValue = property.Converter.ConvertToInvariantString(property.GetValue(this));
             this.editorDialog.Show(arg, e.CommandName, defValue, this);
         }
         #endregion

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Web;
+using System.Xml.Linq;
+using Telerik.Forums.Rss;
+using Telerik.Rss;
+using Xunit;
+
+namespace Telerik.Forums.Tests
+{
+    /// <summary>
+    /// The RSS channel: settings saved on the example's settings page shape its feed (Rss.ashx),
+    /// and the rules of RssChannelProvider, in-process on the "Forums" provider.
+    /// </summary>
+    [Collection("RssTests")]
+    public class RssTests
+    {
+        /// <summary>
+        /// Mono's System.Web takes over the process's configuration when it first starts (at the
+        /// first HttpRequest), and then no longer reads Tests.dll.config; a client configuration is
+        /// put back. The collection runs alone, so no other test reads the configuration meanwhile.
+        /// </summary>
+        static RssTests()
+        {
+            new HttpRequest("", "http://localhost/", "");
+            Type client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(client, true));
+        }
+
+        private static string U(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N");
+        }
+
+        /// <summary>A forum holding a thread and the given number of replies, newer than it.</summary>
+        private static IForum Forum(ForumProvider data, int replies, out IPost thread)
+        {
+            IForum forum = data.CreateForum(Guid.Empty, U("F"), false, false, ForumStatus.Visible);
+            data.SaveForum(forum);
+            thread = data.CreatePost();
+            thread.ForumID = forum;
+            thread.Title = U("T");
+            thread.Content = "<p>Thread text</p>";
+            thread.DateCreated = DateTime.Now.AddHours(-1);
+            data.SavePost(thread);
+            for (int i = 1; i <= replies; i++)
+            {
+                IPost reply = data.CreatePost(thread.ID);
+                reply.Content = "Reply text " + i;
+                reply.DateCreated = thread.DateCreated.AddMinutes(i);
+                data.SavePost(reply);
+            }
+            return forum;
+        }
+
+        private static IList<RssItem> Items(params string[] pairs)
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Rss.ashx", ""), new HttpResponse(TextWriter.Null));
+            // Without a single-thread page, items link to the request's own address.
+            var settings = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                settings[pairs[i]] = pairs[i + 1];
+            }
+            try
+            {
+                var provider = new RssChannelProvider();
+                provider.Initialize(settings);
+                return provider.GetRssItems(null);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void SavedSettings_ShapeTheFeed_AndShowAgain()
+        {
+            IPost thread;
+            IForum forum = Forum(SiteClient.Data(), 1, out thread);
+            using (var site = new SiteClient())
+            {
+                site.SignIn("admin");
+                site.Get("RssSettings.aspx");
+                site.Click(site.Name("save"), new Dictionary<string, string>
+                {
+                    { site.Name("forumsOption"), "ChooseForums" },
+                    { site.Name("selectedForums"), forum.ID.ToString() },
+                    { site.Name("itemsCount"), "1" },
+                    { site.Name("syndicationType"), "Summary" },
+                    { site.Name("summaryLength"), "5" },
+                    { site.Name("postUrl"), "~/SingleThread.aspx" },
+                });
+
+                // Shown again by the settings control and by the view control.
+                Assert.Contains("value=\"" + forum.ID + "\" checked=\"checked\"", site.Html);
+                Assert.Matches("value=\"1\"[^>]*itemsCount", site.Html);
+                Assert.Contains("Forums: " + forum.Name + "</li>", site.Html);
+
+                XElement item = XDocument.Parse(site.Get("Rss.ashx")).Descendants("item").Single();
+                Assert.Equal("UPDATE: " + thread.Title, (string)item.Element("title"));
+                Assert.Equal(new Uri(SiteClient.Root, "SingleThread.aspx?mode=singleThread&thread=" + thread.ID), new Uri((string)item.Element("link")));
+                Assert.Equal("Reply", (string)item.Element("description"));
+            }
+        }
+
+        [Fact]
+        public void ItemCount_MissingOrBadGivesFifteen_AndLimitsAcrossForums()
+        {
+            var data = new ForumManager("Forums").Provider;
+            IPost thread;
+            string both = Forum(data, 1, out thread).ID + ";" + Forum(data, 15, out thread).ID;
+
+            Assert.Equal(15, Items(RssChannelProvider.KeySelectedForums, both).Count);
+            Assert.Equal(15, Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "x").Count);
+            Assert.Equal(15, Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "").Count);
+            Assert.Equal(17, Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "17").Count);
+            Assert.Null(Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "0").Single().Guid);
+        }
+
+        [Fact]
+        public void Items_TitledAndLinkedByThread_WithContentBySyndicationType()
+        {
+            var data = new ForumManager("Forums").Provider;
+            IPost thread, other;
+            IForum forum = Forum(data, 1, out thread);
+            Forum(data, 1, out other);
+            // Blank and unparsable ids are passed over; the other forum is not selected.
+            string selected = " " + forum.ID + " ; junk ;;";
+            string link = "http://localhost/Rss.ashx?mode=singleThread&thread=" + thread.ID;
+
+            IList<RssItem> full = Items(RssChannelProvider.KeySelectedForums, selected, RssChannelProvider.KeySyndicationType, "Bogus");
+            Assert.Equal(new[] { "UPDATE: " + thread.Title, thread.Title }, full.Select(i => i.Title));
+            Assert.Equal(new[] { link, link }, full.Select(i => i.Link.ToString()));
+            Assert.Equal(new[] { "Reply text 1", "<p>Thread text</p>" }, full.Select(i => i.Description));
+            Assert.Equal(thread.ID.ToString(), full[1].Guid.Name);
+
+            IList<RssItem> summary = Items(RssChannelProvider.KeySelectedForums, selected, RssChannelProvider.KeySyndicationType, "Summary", RssChannelProvider.KeySummaryLength, "6");
+            Assert.Equal(new[] { "Reply ", "Thread" }, summary.Select(i => i.Description));
+            IList<RssItem> titles = Items(RssChannelProvider.KeySelectedForums, selected, RssChannelProvider.KeySyndicationType, "TitleOnly");
+            Assert.Equal(new[] { thread.Title, thread.Title }, titles.Select(i => i.Description));
+
+            // A forum with nothing in it gives the how-to item.
+            IForum empty = data.CreateForum(Guid.Empty, U("F"), false, false, ForumStatus.Visible);
+            data.SaveForum(empty);
+            RssItem howTo = Items(RssChannelProvider.KeySelectedForums, empty.ID.ToString()).Single();
+            Assert.Null(howTo.Guid);
+            Assert.Equal("http://localhost/Rss.ashx", howTo.Link.ToString());
+        }
+    }
+
+    [CollectionDefinition("RssTests", DisableParallelization = true)]
+    public class RssTestsCollection
+    {
+    }
+}
