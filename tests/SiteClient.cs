@@ -41,7 +41,10 @@ namespace Telerik.Forums.Tests
             return this.Send(this.http.GetAsync(path).Result);
         }
 
-        /// <summary>Posts the page's form back, with the given fields set and the event target.</summary>
+        /// <summary>
+        /// Posts the page's form back, with the given fields set and the event target; a field
+        /// given as null is left out, as an unchecked box is.
+        /// </summary>
         public string PostBack(string eventTarget, IDictionary<string, string> fields = null, string eventArgument = "")
         {
             var form = FormFields(this.Html);
@@ -51,7 +54,14 @@ namespace Telerik.Forums.Tests
             {
                 foreach (var field in fields)
                 {
-                    form[field.Key] = field.Value;
+                    if (field.Value == null)
+                    {
+                        form.Remove(field.Key);
+                    }
+                    else
+                    {
+                        form[field.Key] = field.Value;
+                    }
                 }
             }
             var action = Regex.Match(this.Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value;

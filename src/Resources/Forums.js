@@ -14,9 +14,22 @@ function OnCreateNewForum(buttonId) {
     if (editor) {
         editor.style.display = 'block';
     }
+    Forums.buttonId = buttonId;
     var button = document.getElementById(buttonId);
     if (button) {
         button.style.display = 'none';
+    }
+}
+
+// Hides the new forum editor again and shows the button that opened it.
+function OnCancelNewForum() {
+    var editor = Forums.editorId ? document.getElementById(Forums.editorId) : null;
+    if (editor) {
+        editor.style.display = 'none';
+    }
+    var button = Forums.buttonId ? document.getElementById(Forums.buttonId) : null;
+    if (button) {
+        button.style.display = '';
     }
 }
 

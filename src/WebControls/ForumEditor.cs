@@ -201,9 +201,7 @@ namespace Telerik.Forums.WebControls
                 }
 
                 newForumContainer.CancelButton.Command += new CommandEventHandler(Button_Command);
-                // This command name does not match any case in Button_Command, so a postback from
-                // this button has no effect.
-                newForumContainer.CancelButton.CommandName = "CancelCreateNewBlog";
+                newForumContainer.CancelButton.CommandName = "CancelCreateNewForum";
 
                 Controls.Add(newForumContainer);
             }

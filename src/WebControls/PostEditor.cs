@@ -216,7 +216,7 @@ namespace Telerik.Forums.WebControls
 
         private void CreateEditPostControls()
         {
-            
+            this.CreateNewPostControls();
         }
 
 
@@ -297,7 +297,9 @@ namespace Telerik.Forums.WebControls
 						// A new post is created under parentId, which is Guid.Empty for a new
 						// thread.
 						this.post = this.manager.CreatePost(this.parentId);
+						this.post.ForumID = this.manager.GetForum(this.parentForumId);
 					}
+					this.post.Title = this.cntEdit.TitleBox.Text;
 					this.post.Content = this.cntEdit.Content.Content;
 					this.manager.SavePost(this.post);
 

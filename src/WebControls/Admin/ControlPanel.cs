@@ -564,7 +564,7 @@ namespace Telerik.Forums.WebControls.Admin
             dataSource.ObjectCreating += new ObjectDataSourceObjectEventHandler( dataSource_ObjectCreating );
             cntAll.Controls.Add( dataSource );
 
-            cntAll.CategoryRepeater.DataSourceID = dataSource.ID;
+            cntAll.CategoryRepeater.DataSource = categories;
             cntAll.CategoryRepeater.ItemDataBound += new RepeaterItemEventHandler( CategoryRepeater_ItemDataBound );
             cntAll.CategoryRepeater.ItemCreated += new RepeaterItemEventHandler( CategoryRepeater_ItemCreated );
 
@@ -644,7 +644,7 @@ namespace Telerik.Forums.WebControls.Admin
             if (forum.Status == ForumStatus.Locked)
                 ( (WebControl)cntFrm.NewThreadButton ).CssClass += " disabled";
 
-            ( (WebControl)cntFrm.CreateNewEmptyButton ).Enabled = forum.Status != ForumStatus.Locked;
+            ( (WebControl)cntFrm.CreateNewEmptyButton ).Enabled &= forum.Status != ForumStatus.Locked;
 
             ObjectDataSource dataSource = new ObjectDataSource();
             dataSource.ID = "ContentDataSource";
@@ -657,6 +657,7 @@ namespace Telerik.Forums.WebControls.Admin
             dataSource.SelectCountMethod = "SelectCount";
 
             dataSource.ObjectCreating += new ObjectDataSourceObjectEventHandler( dataSource_ObjectCreating );
+            dataSource.Selecting += new ObjectDataSourceSelectingEventHandler( dataSource_Selecting );
             cntFrm.Controls.Add( dataSource );
 
             cntFrm.AllThreads.DataSourceID = dataSource.ID;
@@ -793,14 +794,16 @@ namespace Telerik.Forums.WebControls.Admin
             dataSource.SelectParameters.Add( "visibleOnly", TypeCode.Boolean, false.ToString() );
             dataSource.SelectCountMethod = "SelectCount";
             dataSource.ObjectCreating += new ObjectDataSourceObjectEventHandler( dataSource_ObjectCreating );
+            dataSource.Selecting += new ObjectDataSourceSelectingEventHandler( dataSource_Selecting );
             cntThread.Controls.Add( dataSource );
 
             IList posts = (IList)dataSource.Select();
             cntThread.AllPosts.Visible = !( posts.Count == 0 );
-            cntThread.AllPosts.DataSourceID = dataSource.ID;
+            cntThread.AllPosts.DataSource = posts;
             cntThread.AllPosts.ItemCreated += new RepeaterItemEventHandler( AllPosts_ItemCreated );
             cntThread.AllPosts.ItemDataBound += new RepeaterItemEventHandler( AllPosts_ItemDataBound );
             cntThread.AllPosts.ItemCommand += new RepeaterCommandEventHandler(Button_Command);
+            cntThread.AllPosts.DataBind();
 
             if ( !string.IsNullOrEmpty( message ) && cntFrm.Message != null )
             {
@@ -1038,8 +1041,8 @@ namespace Telerik.Forums.WebControls.Admin
                         quoteEndIndex = content.LastIndexOf( "</blockquote>" ) + "</blockquote></div>".Length;
 
                         content = content.Remove( quoteStartIndex, quoteEndIndex - quoteStartIndex );
-                        cntEditPost.Editor.Content = content;
                     }
+                    cntEditPost.Editor.Content = content;
                     if ( cntEditPost.Quote != null )
                     {
                         cntEditPost.Quote.Content = oldQuote;
@@ -1184,6 +1187,7 @@ namespace Telerik.Forums.WebControls.Admin
 
                 case "NewThread":
                     selectedPostId = Guid.Empty;
+                    selectedThreadId = Guid.Empty;
                     DisplayMode = Display.EditThread;
                     break;
 
@@ -1224,6 +1228,7 @@ namespace Telerik.Forums.WebControls.Admin
                     bool isThreadDeleted = ( threadToDelete.Parent == null );
                     this.manager.DeletePost( threadToDelete.ID );
 
+                    cntThread.AllPosts.DataSource = manager.GetPosts( selectedThreadId, false, false );
                     cntThread.AllPosts.DataBind();
 
                     if ( isThreadDeleted )
@@ -1277,6 +1282,16 @@ namespace Telerik.Forums.WebControls.Admin
         private void dataSource_ObjectCreating( object sender, ObjectDataSourceEventArgs e )
         {
             e.ObjectInstance = this.manager;
+        }
+
+        private void dataSource_Selecting( object sender, ObjectDataSourceSelectingEventArgs e )
+        {
+            //the ID parameters are added as strings, which Mono's data source does not turn into Guids
+            foreach ( string name in new string[] { "parentForumID", "parentID" } )
+            {
+                if ( e.InputParameters[ name ] is string )
+                    e.InputParameters[ name ] = new Guid( (string)e.InputParameters[ name ] );
+            }
         }
 
         private void OnModeChanged( EventArgs e )
