@@ -4,6 +4,10 @@ using Telerik.Forums;
 using Telerik.Forums.WebControls;
 using Xunit;
 
+// The site tests share one running site and its first compilation of the views: they run one
+// at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Telerik.Forums.Tests
 {
     public class ModuleTests
