@@ -95,6 +95,8 @@ namespace Telerik.Forums.Tests
                 Rows(c, "modifiedForumRowPerPage", "1");
                 Assert.Single(GridRows(c, "showLastModifiedForums"));
             }
+            SiteClient.Data().DeleteForum(older);
+            support.DeleteForum(newer);
         }
 
         private static Guid[] FeedPosts(SiteClient c)
@@ -114,7 +116,8 @@ namespace Telerik.Forums.Tests
         {
             GrantMembersView();
             var support = SiteClient.Data("/example-support");
-            Post(support, Forum(support, 0), null, "other", 0, U("T"));
+            IForum forum = Forum(support, 0);
+            Post(support, forum, null, "other", 0, U("T"));
             using (var c = new SiteClient())
             {
                 c.SignIn("other");
@@ -134,6 +137,7 @@ namespace Telerik.Forums.Tests
                 finally
                 {
                     SaveDefaultProvider(c, "Forums");
+                    support.DeleteForum(forum);
                 }
             }
         }
@@ -142,7 +146,8 @@ namespace Telerik.Forums.Tests
         public void DashboardPage_NothingForAUserWithoutView()
         {
             GrantMembersView();
-            Post(SiteClient.Data(), Forum(SiteClient.Data(), 0), null, "guest", 0, U("T"));
+            IForum forum = Forum(SiteClient.Data(), 0);
+            Post(SiteClient.Data(), forum, null, "guest", 0, U("T"));
             using (var c = new SiteClient())
             {
                 c.SignIn("guest");
@@ -152,6 +157,7 @@ namespace Telerik.Forums.Tests
                 Assert.DoesNotContain("ProviderDropDownList", c.Html);
                 Assert.DoesNotContain("Forum Post:", c.Html);
             }
+            SiteClient.Data().DeleteForum(forum);
         }
 
         // ---- the rules, in-process (tests/App.config: visible providers Forums and Second) ----

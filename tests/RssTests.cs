@@ -106,7 +106,12 @@ namespace Telerik.Forums.Tests
                 Assert.Equal("UPDATE: " + thread.Title, (string)item.Element("title"));
                 Assert.Equal(new Uri(SiteClient.Root, "SingleThread.aspx?mode=singleThread&thread=" + thread.ID), new Uri((string)item.Element("link")));
                 Assert.Equal("Reply", (string)item.Element("description"));
+
+                // The feed of all forums again, for the tests that read it.
+                site.Get("RssSettings.aspx");
+                site.Click(site.Name("save"), new Dictionary<string, string> { { site.Name("forumsOption"), "AllForums" }, { site.Name("itemsCount"), "15" }, { site.Name("syndicationType"), "Full" } });
             }
+            SiteClient.Data().DeleteForum(forum);
         }
 
         [Fact]
