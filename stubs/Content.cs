@@ -93,7 +93,6 @@ namespace Telerik.Cms.Engine
         public enum SummaryMode
         {
             ByChar,
-            ByWord,
         }
 
         private static readonly SummarySettings defaultSettings = new SummarySettings(SummaryMode.ByChar, 300, false, new string[0]);
@@ -119,7 +118,7 @@ namespace Telerik.Cms.Engine
 
     public static class SummaryParser
     {
-        /// <summary>Strips the markup and cuts the text to the count of characters (or words).</summary>
+        /// <summary>Strips the markup and cuts the text to the count of characters.</summary>
         public static string GetSummary(string content, SummarySettings settings)
         {
             if (string.IsNullOrEmpty(content))
@@ -129,11 +128,6 @@ namespace Telerik.Cms.Engine
             string text = Regex.Replace(content, @"<(.|\n)*?>", string.Empty);
             text = System.Web.HttpUtility.HtmlDecode(Regex.Replace(text, @"\s+", " ")).Trim();
             int count = Math.Max(settings.Count, 0);
-            if (settings.Mode == SummarySettings.SummaryMode.ByWord)
-            {
-                string[] words = text.Split(' ');
-                return words.Length <= count ? text : string.Join(" ", words, 0, count);
-            }
             return text.Length <= count ? text : text.Substring(0, count);
         }
     }
@@ -141,14 +135,10 @@ namespace Telerik.Cms.Engine
 
 namespace Telerik.Cms
 {
-    using System;
 
+    /// <summary>The host's date helper; the module only names it.</summary>
     public static class DateTimeHelper
     {
-        public static string ToShortString(DateTime value)
-        {
-            return value.ToString("g");
-        }
     }
 }
 
