@@ -135,7 +135,6 @@ namespace Telerik.Cms.Engine
 
 namespace Telerik.Cms
 {
-
     /// <summary>The host's date helper; the module only names it.</summary>
     public static class DateTimeHelper
     {
