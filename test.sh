@@ -6,10 +6,8 @@ cd "$(dirname "${BASH_SOURCE[0]}")"
 export MONO_IOMAP=all
 dotnet build tests/Tests.csproj -nologo -v q
 bash example/db.sh
-if [ -f example/start.sh ]; then
-	bash example/start.sh
-	trap 'bash example/start.sh stop' EXIT
-fi
+bash example/start.sh
+trap 'bash example/start.sh stop' EXIT
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 result="$(mktemp -d)/results.xml"
 status=0

@@ -35,10 +35,7 @@
         Control settings = (Control)Activator.CreateInstance(Type.GetType(channel.SettingsControlType, true));
         settings.ID = "settings";
         settingsControl = (IRssSettingsControl)settings;
-        if (!IsPostBack)
-        {
-            settingsControl.InitSettings(saved ?? channel.Settings);
-        }
+        settingsControl.InitSettings(saved ?? channel.Settings);
         settingsHolder.Controls.Add(settings);
 
         if (saved != null)

@@ -317,8 +317,8 @@ namespace Telerik.Forums
                             item.Title = post.Title;
                         }
                         item.LastModified = post.DateCreated;
-                        // The module admin page is opened on the post's forum (id), the post
-                        // itself (tid) and its provider.
+                        // The module admin page is opened on the post's forum (id), its thread
+                        // (tid) and its provider.
                         item.Url = string.Format(CultureInfo.CurrentCulture, "~/Sitefinity/Admin/Modules.aspx?module={0}&id={1}&tid={2}&provider={3}", this.Name, post.ForumID, post.ID, post.Provider);
                         return item;
                     });
@@ -496,8 +496,9 @@ namespace Telerik.Forums
                 foreach (IPost post in posts)
                 {
                     // Each post keeps the name of the provider it came from, so the dashboard and
-                    // the recent-item URL can target the right data source.
-                    recentPost = new RecentPost(post.ID, post.ForumID.ID, GetPostTitle(post), post.Owner, post.DateCreated, providerName);
+                    // the recent-item URL can target the right data source. A reply is listed
+                    // under its thread's ID, which the admin page opens.
+                    recentPost = new RecentPost((post.Thread ?? post).ID, post.ForumID.ID, GetPostTitle(post), post.Owner, post.DateCreated, providerName);
                     recentPosts.Add(recentPost);
                 }
             }

@@ -10,7 +10,7 @@ namespace Telerik.Security.WebControls
     using System.Web.UI.WebControls;
     using Telerik.Security.Permissions;
 
-    /// <summary>Shows a user name; in the link modes it links to the profile page.</summary>
+    /// <summary>Shows a user name as plain text, whatever its mode.</summary>
     public class ManageProfile : WebControl
     {
         public enum Modes

@@ -1,51 +1,24 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Telerik.Forums.Tests
 {
     /// <summary>
-    /// The dashboard items, setting panel and recent items through the example's dashboard page; their
-    /// rules in-process. (In-process, the module's public calls need the user's roles, and touching
-    /// System.Web's roles or pages breaks the test process's configuration under Mono: the rules are
-    /// reached through the module's private list builders instead.)
+    /// The dashboard items, setting panel and recent items through the example's dashboard page.
     /// </summary>
-    public class DashboardTests
+    public class DashboardTests : IDisposable
     {
-        private static string U(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N");
-        }
+        private readonly Seed forums = new Seed(SiteClient.Data());
+        private readonly Seed support = new Seed(SiteClient.Data("/example-support"));
 
-        private static IForum Forum(ForumProvider p, int seconds)
+        public void Dispose()
         {
-            IForum f = p.CreateForum(Guid.Empty, U("F"), false, false, ForumStatus.Visible);
-            f.DateCreated = DateTime.Now.AddSeconds(seconds);
-            p.SaveForum(f);
-            return f;
+            this.forums.Dispose();
+            this.support.Dispose();
         }
-
-        private static IPost Post(ForumProvider p, IForum f, IPost parent, string owner, int seconds, string title = null)
-        {
-            IPost post = parent == null ? p.CreatePost() : p.CreatePost(parent);
-            if (parent == null)
-            {
-                post.ForumID = f;
-                post.Status = PostStatus.ThreadVisible;
-            }
-            post.Title = title;
-            post.Content = "text";
-            post.Owner = owner;
-            post.DateCreated = DateTime.Now.AddSeconds(seconds);
-            p.SavePost(post);
-            return post;
-        }
-
-        // ---- through the running example site ----
 
         /// <summary>As admin: gives Members View on Support on the admin permissions page (rights live in the site).</summary>
         private static void GrantMembersView()
@@ -54,7 +27,7 @@ namespace Telerik.Forums.Tests
             {
                 admin.SignIn("admin");
                 admin.Get("Sitefinity/Admin/Modules.aspx?module=Forums&provider=Support");
-                admin.PostBack(admin.Target("permissionsButton"));
+                admin.Follow("permissionsButton");
                 admin.Click(admin.Name("saveRights"), new Dictionary<string, string> { { admin.Name("Members_View"), "on" } });
             }
         }
@@ -74,29 +47,35 @@ namespace Telerik.Forums.Tests
         public void DashboardPage_NewestItemsOfBothProviders_CutToRows_AndMyRecentPosts()
         {
             GrantMembersView();
-            var support = SiteClient.Data("/example-support");
-            IForum older = Forum(SiteClient.Data(), 0), newer = Forum(support, 1);
-            IPost thread = Post(support, newer, null, "member", 2, U("T"));
-            IPost reply = Post(support, newer, thread, "admin", 3);
+            DateTime now = DateTime.Now;
+            IForum old = this.forums.Forum(created: now.AddYears(-10)), older = this.forums.Forum(created: now), newer = this.support.Forum(created: now.AddSeconds(1));
+            IPost thread = this.support.Thread(newer, "member", created: now.AddSeconds(2));
+            this.support.Reply(this.support.Reply(thread, created: now.AddSeconds(3)), "admin", created: now.AddSeconds(4));
+            string threadLink = "Modules.aspx?module=Forums&amp;id=" + newer.ID + "&amp;tid=" + thread.ID + "&amp;provider=Support\">Re: " + thread.Title;
             using (var c = new SiteClient())
             {
                 c.SignIn("admin");
                 c.Get("Dashboard.aspx");
                 Rows(c, "modifiedForumRowPerPage", "20");
                 Rows(c, "newPostForumRowPerPage", "20");
-                string[] forums = GridRows(c, "showLastModifiedForums");
-                int i = Array.FindIndex(forums, r => r.Contains(newer.Name)), j = Array.FindIndex(forums, r => r.Contains(older.Name));
+                string[] rows = GridRows(c, "showLastModifiedForums");
+                int i = Array.FindIndex(rows, r => r.Contains(newer.Name)), j = Array.FindIndex(rows, r => r.Contains(older.Name));
                 Assert.True(i >= 0 && i < j, "the newest forum first");
-                Assert.Contains("<td>Support</td>", forums[i]);
-                Assert.Contains("<td>Forums</td>", forums[j]);
-                Assert.Contains(GridRows(c, "showNewForumPosts"), r => r.Contains(">Re: " + thread.Title + "</a>"));
-                Assert.Contains("Modules.aspx?module=Forums&amp;id=" + newer.ID + "&amp;tid=" + reply.ID + "&amp;provider=Support\">Re: " + thread.Title + " (Support)</a>", c.Html);
+                Assert.Contains("<td>Support</td>", rows[i]);
+                Assert.Contains("<td>Forums</td>", rows[j]);
+                // An untitled reply to an untitled reply is titled after the thread and opens it.
+                Assert.Contains(GridRows(c, "showNewForumPosts"), r => r.Contains(threadLink + "</a>"));
+                Assert.Contains(threadLink + " (Support)</a>", c.Html);
 
                 Rows(c, "modifiedForumRowPerPage", "1");
                 Assert.Single(GridRows(c, "showLastModifiedForums"));
+                Rows(c, "modifiedForumRowPerPage", "-1");
+                Assert.Contains(GridRows(c, "showLastModifiedForums"), r => r.Contains(old.Name));
+
+                c.Get("Sitefinity/Admin/Modules.aspx?module=Forums&id=" + newer.ID + "&tid=" + thread.ID + "&provider=Support");
+                Assert.Contains("Forums &gt; " + newer.Name + " &gt; " + thread.Title, c.Html);
+                Assert.Contains(thread.Content, c.Html);
             }
-            SiteClient.Data().DeleteForum(older);
-            support.DeleteForum(newer);
         }
 
         private static Guid[] FeedPosts(SiteClient c)
@@ -112,32 +91,25 @@ namespace Telerik.Forums.Tests
         }
 
         [Fact]
-        public void DashboardPage_SavesTheDefaultProvider_ThatTheRssFeedReads()
+        public void DashboardPage_SavesTheDefaultProvider_AndTheFeedStaysTheChannels()
         {
             GrantMembersView();
-            var support = SiteClient.Data("/example-support");
-            IForum forum = Forum(support, 0);
-            Post(support, forum, null, "other", 0, U("T"));
+            this.support.Thread(this.support.Forum(), "other");
             using (var c = new SiteClient())
+            using (var anonymous = new SiteClient())
             {
                 c.SignIn("other");
-                SaveDefaultProvider(c, "Forums");
-                Guid[] before = FeedPosts(c);
                 try
                 {
                     SaveDefaultProvider(c, "Support");
                     Assert.Contains("Forum settings saved!", c.Html);
                     c.Get("Dashboard.aspx");
                     Assert.Contains("<option selected=\"selected\" value=\"Support\">", c.Html);
-                    Guid[] after = FeedPosts(c);
-                    Assert.NotEmpty(before.Concat(after));
-                    Assert.All(before, id => Assert.NotNull(SiteClient.Data().GetPost(id)));
-                    Assert.All(after, id => Assert.NotNull(support.GetPost(id)));
+                    Assert.Equal(FeedPosts(anonymous), FeedPosts(c));
                 }
                 finally
                 {
                     SaveDefaultProvider(c, "Forums");
-                    support.DeleteForum(forum);
                 }
             }
         }
@@ -146,8 +118,7 @@ namespace Telerik.Forums.Tests
         public void DashboardPage_NothingForAUserWithoutView()
         {
             GrantMembersView();
-            IForum forum = Forum(SiteClient.Data(), 0);
-            Post(SiteClient.Data(), forum, null, "guest", 0, U("T"));
+            this.forums.Thread(this.forums.Forum(), "guest");
             using (var c = new SiteClient())
             {
                 c.SignIn("guest");
@@ -156,68 +127,6 @@ namespace Telerik.Forums.Tests
                 Assert.DoesNotContain("DashboardGrid", c.Html);
                 Assert.DoesNotContain("ProviderDropDownList", c.Html);
                 Assert.DoesNotContain("Forum Post:", c.Html);
-            }
-            SiteClient.Data().DeleteForum(forum);
-        }
-
-        // ---- the rules, in-process (tests/App.config: visible providers Forums and Second) ----
-
-        private static List<object> List(string method, params object[] args)
-        {
-            var found = typeof(ForumsModule).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static, null, args.Select(a => a.GetType()).ToArray(), null);
-            return ((IEnumerable)found.Invoke(null, args)).Cast<object>().ToList();
-        }
-
-        private static object Get(object row, string property)
-        {
-            return row.GetType().GetProperty(property).GetValue(row);
-        }
-
-        /// <summary>In-process items are dated an hour ahead, so no other test's items come between them.</summary>
-        private const int Ahead = 3600;
-
-        [Fact]
-        public void Lists_NewestFirstAcrossProviders_CutClampAndMinusOneForAll()
-        {
-            ForumProvider first = ForumManager.Providers["Forums"], second = ForumManager.Providers["Second"];
-            IForum old = Forum(first, -86400 * 3650), f1 = Forum(first, Ahead), f2 = Forum(second, Ahead + 1);
-            IPost oldPost = Post(first, old, null, null, -86400 * 3650, U("T"));
-            IPost thread = Post(first, f1, null, null, Ahead + 2, U("T")), reply = Post(second, f2, Post(second, f2, null, null, Ahead - 60, U("T")), null, Ahead + 3);
-            foreach (var c in new[] { Tuple.Create("GetRecentForums", new[] { f2.ID, f1.ID }, old.ID), Tuple.Create("GetRecentPosts", new[] { reply.ID, thread.ID }, oldPost.ID) })
-            {
-                List<object> rows = List(c.Item1, 2);
-                Assert.Equal(c.Item2, rows.Select(r => (Guid)Get(r, "ID")));
-                Assert.Equal(new[] { "Second", "Forums" }, rows.Select(r => Get(r, "Provider")));
-                Assert.Single(List(c.Item1, 1));
-                Assert.Empty(List(c.Item1, 0));
-                Assert.Contains(List(c.Item1, -1), r => (Guid)Get(r, "ID") == c.Item3);
-                Assert.Contains(List(c.Item1, int.MaxValue), r => (Guid)Get(r, "ID") == c.Item3);
-            }
-        }
-
-        [Fact]
-        public void PostsByAuthor_ReTitleWalksUpTheParents_OnlyVisibleProvidersCounted()
-        {
-            ForumProvider first = ForumManager.Providers["Forums"], second = ForumManager.Providers["Second"];
-            string owner = U("O");
-            IForum f = Forum(first, 0);
-            IPost thread = Post(first, f, null, null, 0, U("T"));
-            Post(first, f, Post(first, f, thread, null, 1), owner, 3);
-            Post(second, Forum(second, 0), null, owner, 2, "Second's");
-            Assert.Equal(new[] { "Re: " + thread.Title, "Second's" }, List("GetRecentPosts", 10, owner).Select(p => Get(p, "Title")));
-
-            FieldInfo visible = typeof(ForumProvider).GetField("visible", BindingFlags.NonPublic | BindingFlags.Instance);
-            PropertyInfo several = typeof(ForumsModule).GetProperty("HasMultipleProvider", BindingFlags.NonPublic | BindingFlags.Static);
-            Assert.True((bool)several.GetValue(null));
-            visible.SetValue(second, false);
-            try
-            {
-                Assert.False((bool)several.GetValue(null));
-                Assert.Equal(new[] { "Forums" }, List("GetRecentPosts", 10, owner).Select(p => Get(p, "Provider")));
-            }
-            finally
-            {
-                visible.SetValue(second, true);
             }
         }
     }

@@ -13,19 +13,18 @@ namespace Telerik.Forums.Tests
     /// </summary>
     public class PublicSiteTests : IDisposable
     {
-        private readonly PostgreSqlForumProvider data = SiteClient.Data();
+        private readonly Seed seed = new Seed(SiteClient.Data());
         private readonly SiteClient site = new SiteClient();
         private readonly ICategory category;
 
         public PublicSiteTests()
         {
-            this.category = this.data.CreateCategory(U("Category "));
-            this.data.SaveCategory(this.category);
+            this.category = this.seed.Category();
         }
 
         public void Dispose()
         {
-            this.data.DeleteCategory(this.category.ID);
+            this.seed.Dispose();
             this.site.Dispose();
         }
 
@@ -33,30 +32,32 @@ namespace Telerik.Forums.Tests
         public void Forums_AdminWalksFromCategoriesToANewThreadRepliesWithQuoteDeletesAndGoesBack()
         {
             IForum forum = this.Forum();
-            string title = U("Thread ");
+            string title = SiteClient.U("Thread ");
             this.site.SignIn("admin");
             this.site.Get("Forums.aspx");
             Assert.Contains(this.category.Name, this.site.Html);
+            Assert.Contains("No posts", this.site.Row(forum.Name));
+            Assert.DoesNotContain("goToPost", this.site.Row(forum.Name));
 
             this.Open(forum.Name);
-            this.Follow("newThreadButton1");
+            this.site.Follow("newThreadButton1");
             this.Save("tbThreadTitle", title, "editor", "first words");
-            IPost thread = this.data.GetForumThreads(forum.ID, false).Cast<IPost>().Single();
+            IPost thread = this.seed.Data.GetForumThreads(forum.ID, false).Cast<IPost>().Single();
             Assert.Equal(new[] { title, "first words", "admin" }, new[] { thread.Title, thread.Content, thread.Owner });
             Assert.Contains("mode=singleThread&thread=" + thread.ID, this.site.Url.Query);
             Assert.Contains(title, this.site.Html);
 
-            this.Follow("replyToThread");
+            this.site.Follow("replyToThread");
             this.Save("editor", "second words");
-            IPost reply = this.data.GetPosts(thread.ID, false, true).Cast<IPost>().Single();
+            IPost reply = this.seed.Data.GetPosts(thread.ID, false, true).Cast<IPost>().Single();
             Assert.Contains("<blockquote>first words</blockquote>", reply.Content);
             Assert.EndsWith("</div>second words", reply.Content);
             Assert.Contains("second words", this.site.Html);
 
-            this.Follow("deleteThreadButton");
-            Assert.Empty(this.data.GetForumThreads(forum.ID, false));
+            this.site.Follow("deleteThreadButton");
+            Assert.Empty(this.seed.Data.GetForumThreads(forum.ID, false));
             Assert.Contains("mode=singleForum&forum=" + forum.ID, this.site.Url.Query);
-            this.Follow("backToForumsButton1");
+            this.site.Follow("backToForumsButton1");
             Assert.Contains(forum.Name, this.site.Html);
         }
 
@@ -64,9 +65,12 @@ namespace Telerik.Forums.Tests
         public void ForumList_OpensAForumWhoseThreadOpensOnTheThreadPageAndLeadsBack()
         {
             IForum forum = this.Forum();
-            IPost thread = this.Thread(forum, "member");
+            IPost thread = this.seed.Thread(forum, "member");
+            IForum empty = this.Forum();
             this.site.Get("ForumList.aspx");
             Assert.Contains(this.category.Name, this.site.Html);
+            Assert.Contains("goToPost", this.site.Row(forum.Name));
+            Assert.DoesNotContain("goToPost", this.site.Row(empty.Name));
 
             this.Open(forum.Name);
             Assert.Equal("/SingleForum.aspx", this.site.Url.AbsolutePath);
@@ -76,9 +80,9 @@ namespace Telerik.Forums.Tests
             Assert.Equal("/SingleThread.aspx", this.site.Url.AbsolutePath);
             Assert.Contains(thread.Content, this.site.Html);
 
-            this.Follow("backToThreadsButton");
+            this.site.Follow("backToThreadsButton");
             Assert.Equal("/SingleForum.aspx", this.site.Url.AbsolutePath);
-            this.Follow("backToForumsButton1");
+            this.site.Follow("backToForumsButton1");
             Assert.Equal("/ForumList.aspx", this.site.Url.AbsolutePath);
         }
 
@@ -86,20 +90,25 @@ namespace Telerik.Forums.Tests
         public void SingleForum_AnonymousStartsAThreadWhereAllowed_ALockedForumDisablesNewThread()
         {
             IForum forum = this.Forum();
-            string title = U("Anonymous ");
+            string title = SiteClient.U("Anonymous ");
+            IPost hidden = this.seed.Thread(forum, "admin", PostStatus.ThreadHidden);
             this.site.Get("SingleForum.aspx?forum=" + forum.ID);
-            this.Follow("newThreadButton1");
+            Assert.DoesNotContain(hidden.Title, this.site.Html);
+            this.site.Follow("newThreadButton1");
             Assert.Equal("/EditPost.aspx", this.site.Url.AbsolutePath);
             this.Save("tbThreadTitle", title, "editor", "hello");
 
             Assert.Equal("/SingleThread.aspx", this.site.Url.AbsolutePath);
             Assert.Contains(title, this.site.Html);
-            IPost thread = this.data.GetForumThreads(forum.ID, false).Cast<IPost>().Single();
+            IPost thread = this.seed.Data.GetForumThreads(forum.ID, true).Cast<IPost>().Single();
             Assert.Equal(title, thread.Title);
             Assert.True(string.IsNullOrEmpty(thread.Owner));
 
             this.site.SignIn("admin");
-            this.site.Get("SingleForum.aspx?forum=" + this.Forum(status: ForumStatus.Locked).ID);
+            IForum locked = this.Forum(status: ForumStatus.Locked);
+            this.site.Get("SingleForum.aspx?forum=" + locked.ID);
+            Assert.Contains(locked.Name, this.site.Html);
+            Assert.Contains("newThreadButton1\" class=\"aspNetDisabled\">New thread<", this.site.Html);
             Assert.Throws<InvalidOperationException>(() => this.site.Target("newThreadButton1"));
         }
 
@@ -107,31 +116,33 @@ namespace Telerik.Forums.Tests
         public void SingleThread_AdminRepliesWithQuoteEditsAndDeletes_ALockedThreadDisablesItsButtons()
         {
             IForum forum = this.Forum();
-            IPost thread = this.Thread(forum, "admin");
+            IPost thread = this.seed.Thread(forum, "admin");
             this.site.SignIn("admin");
             this.site.Get("SingleThread.aspx?thread=" + thread.ID);
 
-            this.Follow("replyToThread");
+            this.site.Follow("replyToThread");
             Assert.Equal("/EditPost.aspx", this.site.Url.AbsolutePath);
             this.Save("editor", "my reply");
             Assert.Equal("/SingleThread.aspx", this.site.Url.AbsolutePath);
-            IPost reply = this.data.GetPosts(thread.ID, false, true).Cast<IPost>().Single();
+            IPost reply = this.seed.Data.GetPosts(thread.ID, false, true).Cast<IPost>().Single();
             Assert.StartsWith("<div class=\"quote\"><p>admin ", reply.Content);
             Assert.EndsWith("<blockquote>" + thread.Content + "</blockquote></div>my reply", reply.Content);
 
-            this.Follow("btnEdit");
-            Assert.Equal("my reply", this.Field("editor"));
+            this.site.Follow("btnEdit");
+            Assert.Equal("my reply", this.site.Field("editor"));
             this.Save("editor", "my edited reply");
-            Assert.EndsWith("</blockquote></div>my edited reply", this.data.GetPost(reply.ID).Content);
+            Assert.EndsWith("</blockquote></div>my edited reply", this.seed.Data.GetPost(reply.ID).Content);
             Assert.Contains("my edited reply", this.site.Html);
 
-            this.Follow("btnDelete");
-            Assert.Null(this.data.GetPost(reply.ID));
+            this.site.Follow("btnDelete");
+            Assert.Null(this.seed.Data.GetPost(reply.ID));
             Assert.DoesNotContain("my edited reply", this.site.Html);
 
-            IPost locked = this.Thread(forum, "admin", PostStatus.ThreadLocked);
-            this.Reply(locked);
+            IPost locked = this.seed.Thread(forum, "admin", PostStatus.ThreadLocked);
+            IPost lockedReply = this.seed.Reply(locked, "admin");
             this.site.Get("SingleThread.aspx?thread=" + locked.ID);
+            Assert.Contains(locked.Content, this.site.Html);
+            Assert.Contains(lockedReply.Content, this.site.Html);
             foreach (string id in new[] { "replyToThread", "editThreadButton", "deleteThreadButton", "postReplyButton1", "btnReply", "btnEdit", "btnDelete" })
             {
                 Assert.Throws<InvalidOperationException>(() => this.site.Target(id));
@@ -141,20 +152,20 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void EditPost_AMemberEditsTheirOwnThreadWithoutGrantedRights_AnotherMemberIsSentToLogin()
         {
-            IPost thread = this.Thread(this.Forum(), "member");
-            string title = U("Renamed ");
+            IPost thread = this.seed.Thread(this.Forum(), "member");
+            string title = SiteClient.U("Renamed ");
             this.site.SignIn("other");
             this.site.Get("EditPost.aspx?mode=editThread&thread=" + thread.ID);
             Assert.Equal("/Login.aspx", this.site.Url.AbsolutePath);
 
             this.site.SignIn("member");
             this.site.Get("EditPost.aspx?mode=editThread&thread=" + thread.ID);
-            Assert.Equal(thread.Title, this.Field("tbThreadTitle"));
+            Assert.Equal(thread.Title, this.site.Field("tbThreadTitle"));
             this.Save("tbThreadTitle", title, "editor", "new body");
 
             Assert.Equal("/SingleThread.aspx", this.site.Url.AbsolutePath);
             Assert.Contains(title, this.site.Html);
-            IPost stored = this.data.GetPost(thread.ID);
+            IPost stored = this.seed.Data.GetPost(thread.ID);
             Assert.Equal(new[] { title, "new body", "member" }, new[] { stored.Title, stored.Content, stored.Owner });
         }
 
@@ -167,67 +178,40 @@ namespace Telerik.Forums.Tests
             Assert.Equal("?ReturnUrl=" + Uri.EscapeDataString("/Forums.aspx?mode=editThread&forum=" + forum.ID), this.site.Url.Query, StringComparer.OrdinalIgnoreCase);
 
             this.site.Get("SingleForum.aspx?forum=" + forum.ID);
-            this.Follow("newThreadButton1");
+            this.site.Follow("newThreadButton1");
             Assert.Equal("/Login.aspx", this.site.Url.AbsolutePath);
             this.site.Click(this.site.Name("signIn"), new Dictionary<string, string> { { this.site.Name("userName"), "admin" }, { this.site.Name("password"), "admin" } });
 
             Assert.Equal("/EditPost.aspx?mode=editThread&forum=" + forum.ID, this.site.Url.PathAndQuery);
-            Assert.Equal(string.Empty, this.Field("tbThreadTitle"));
+            Assert.Equal(string.Empty, this.site.Field("tbThreadTitle"));
         }
 
         [Fact]
         public void AModeratedForumHoldsANewReplyBackFromThePublicPages()
         {
             IForum forum = this.Forum(moderate: true);
-            IPost thread = this.Thread(forum, "admin");
+            IPost thread = this.seed.Thread(forum, "admin");
             this.site.Get("SingleThread.aspx?thread=" + thread.ID);
-            this.Follow("replyToThread");
+            this.site.Follow("replyToThread");
             this.Save("editor", "held by EditPost");
             this.site.Get("Forums.aspx?mode=singleThread&thread=" + thread.ID);
-            this.Follow("postReplyButton1");
+            this.site.Follow("postReplyButton1");
             this.Save("editor", "held by Forums");
 
             Assert.DoesNotContain("held by", this.site.Html);
             this.site.Get("SingleThread.aspx?thread=" + thread.ID);
             Assert.DoesNotContain("held by", this.site.Html);
-            IPost[] replies = this.data.GetPosts(thread.ID, false, false).Cast<IPost>().ToArray();
+            IPost[] replies = this.seed.Data.GetPosts(thread.ID, false, false).Cast<IPost>().ToArray();
             Assert.Equal(2, replies.Length);
             Assert.All(replies, r => Assert.Equal(PostStatus.PostHidden, r.Status));
-            Assert.Empty(this.data.GetPosts(thread.ID, false, true));
-        }
-
-        private static string U(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N");
+            Assert.Empty(this.seed.Data.GetPosts(thread.ID, false, true));
+            this.site.Get("ForumList.aspx");
+            Assert.Contains(">admin</span>", this.site.Row(forum.Name));
         }
 
         private IForum Forum(bool denyAnonymous = false, bool moderate = false, ForumStatus status = ForumStatus.Visible)
         {
-            IForum forum = this.data.CreateForum(this.category, U("Forum "), denyAnonymous, moderate, status);
-            this.data.SaveForum(forum);
-            return forum;
-        }
-
-        private IPost Thread(IForum forum, string owner, PostStatus status = PostStatus.ThreadVisible)
-        {
-            IPost thread = this.data.CreatePost();
-            thread.ForumID = forum;
-            thread.Title = U("Thread ");
-            thread.Content = U("Body ");
-            thread.Owner = owner;
-            thread.Status = status;
-            thread.DateCreated = DateTime.Now;
-            this.data.SavePost(thread);
-            return thread;
-        }
-
-        private void Reply(IPost thread)
-        {
-            IPost reply = this.data.CreatePost(thread);
-            reply.Content = U("Reply ");
-            reply.Owner = "admin";
-            reply.DateCreated = DateTime.Now;
-            this.data.SavePost(reply);
+            return this.seed.Forum(this.category, status, denyAnonymous, moderate);
         }
 
         /// <summary>Clicks the grid link (a forum or thread name) with the given text.</summary>
@@ -238,27 +222,10 @@ namespace Telerik.Forums.Tests
             this.site.PostBack(link.Groups[1].Value, null, link.Groups[2].Value);
         }
 
-        private void Follow(string id)
-        {
-            this.site.PostBack(this.site.Target(id));
-        }
-
         /// <summary>Fills the given fields (ID, value, ...) and clicks saveButton.</summary>
         private void Save(params string[] idsAndValues)
         {
-            var fields = new Dictionary<string, string>();
-            for (int i = 0; i < idsAndValues.Length; i += 2)
-            {
-                fields[this.site.Name(idsAndValues[i])] = idsAndValues[i + 1];
-            }
-            this.site.Click(this.site.Name("saveButton"), fields);
-        }
-
-        private string Field(string id)
-        {
-            string name = Regex.Escape(this.site.Name(id));
-            Match m = Regex.Match(this.site.Html, "<textarea[^>]*name=\"" + name + "\"[^>]*>\\r?\\n?(.*?)</textarea>|<input[^>]*value=\"([^\"]*)\"[^>]*name=\"" + name + "\"|<input[^>]*name=\"" + name + "\"[^>]*value=\"([^\"]*)\"", RegexOptions.Singleline);
-            return System.Net.WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value);
+            this.site.Click(this.site.Name("saveButton"), this.site.Fields(idsAndValues));
         }
     }
 }

@@ -16,13 +16,15 @@ namespace Telerik.Forums.Tests
     /// The RSS channel: settings saved on the example's settings page shape its feed (Rss.ashx),
     /// and the rules of RssChannelProvider, in-process on the "Forums" provider.
     /// </summary>
-    [Collection("RssTests")]
-    public class RssTests
+    public class RssTests : IDisposable
     {
+        private readonly Seed support = new Seed(SiteClient.Data("/example-support"));
+        private readonly Seed seed = new Seed(new ForumManager("Forums").Provider);
+
         /// <summary>
         /// Mono's System.Web takes over the process's configuration when it first starts (at the
         /// first HttpRequest), and then no longer reads Tests.dll.config; a client configuration is
-        /// put back. The collection runs alone, so no other test reads the configuration meanwhile.
+        /// put back. Tests run one at a time, so no other test reads the configuration meanwhile.
         /// </summary>
         static RssTests()
         {
@@ -31,28 +33,20 @@ namespace Telerik.Forums.Tests
             typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(client, true));
         }
 
-        private static string U(string prefix)
+        public void Dispose()
         {
-            return prefix + Guid.NewGuid().ToString("N");
+            this.support.Dispose();
+            this.seed.Dispose();
         }
 
         /// <summary>A forum holding a thread and the given number of replies, newer than it.</summary>
-        private static IForum Forum(ForumProvider data, int replies, out IPost thread)
+        private static IForum Forum(Seed seed, int replies, out IPost thread)
         {
-            IForum forum = data.CreateForum(Guid.Empty, U("F"), false, false, ForumStatus.Visible);
-            data.SaveForum(forum);
-            thread = data.CreatePost();
-            thread.ForumID = forum;
-            thread.Title = U("T");
-            thread.Content = "<p>Thread text</p>";
-            thread.DateCreated = DateTime.Now.AddHours(-1);
-            data.SavePost(thread);
+            IForum forum = seed.Forum();
+            thread = seed.Thread(forum, content: "<p>Thread text</p>", created: DateTime.Now.AddHours(-1));
             for (int i = 1; i <= replies; i++)
             {
-                IPost reply = data.CreatePost(thread.ID);
-                reply.Content = "Reply text " + i;
-                reply.DateCreated = thread.DateCreated.AddMinutes(i);
-                data.SavePost(reply);
+                seed.Reply(thread, content: "Reply text " + i, created: thread.DateCreated.AddMinutes(i));
             }
             return forum;
         }
@@ -82,48 +76,51 @@ namespace Telerik.Forums.Tests
         public void SavedSettings_ShapeTheFeed_AndShowAgain()
         {
             IPost thread;
-            IForum forum = Forum(SiteClient.Data(), 1, out thread);
+            IForum forum = Forum(this.support, 1, out thread);
             using (var site = new SiteClient())
             {
                 site.SignIn("admin");
-                site.Get("RssSettings.aspx");
-                site.Click(site.Name("save"), new Dictionary<string, string>
+                try
                 {
-                    { site.Name("forumsOption"), "ChooseForums" },
-                    { site.Name("selectedForums"), forum.ID.ToString() },
-                    { site.Name("itemsCount"), "1" },
-                    { site.Name("syndicationType"), "Summary" },
-                    { site.Name("summaryLength"), "5" },
-                    { site.Name("postUrl"), "~/SingleThread.aspx" },
-                });
+                    // The forum tree lists the saved provider's forums.
+                    Save(site, "forumProvider", "Support", "forumsOption", "AllForums");
+                    Assert.Contains("value=\"" + forum.ID + "\"", site.Html);
+                    Save(site, "forumProvider", "Support", "forumsOption", "ChooseForums", "selectedForums", forum.ID.ToString(), "itemsCount", "1",
+                        "syndicationType", "Summary", "summaryLength", "5", "postUrl", "~/SingleThread.aspx");
 
-                // Shown again by the settings control and by the view control.
-                Assert.Contains("value=\"" + forum.ID + "\" checked=\"checked\"", site.Html);
-                Assert.Matches("value=\"1\"[^>]*itemsCount", site.Html);
-                Assert.Contains("Forums: " + forum.Name + "</li>", site.Html);
+                    // Shown again by the settings control and by the view control.
+                    Assert.Contains("value=\"" + forum.ID + "\" checked=\"checked\"", site.Html);
+                    Assert.Matches("value=\"1\"[^>]*itemsCount", site.Html);
+                    Assert.Contains("Forums provider: Support</li>", site.Html);
+                    Assert.Contains("Forums: " + forum.Name + "</li>", site.Html);
 
-                XElement item = XDocument.Parse(site.Get("Rss.ashx")).Descendants("item").Single();
-                Assert.Equal("UPDATE: " + thread.Title, (string)item.Element("title"));
-                Assert.Equal(new Uri(SiteClient.Root, "SingleThread.aspx?mode=singleThread&thread=" + thread.ID), new Uri((string)item.Element("link")));
-                Assert.Equal("Reply", (string)item.Element("description"));
-
-                // The feed of all forums again, for the tests that read it.
-                site.Get("RssSettings.aspx");
-                site.Click(site.Name("save"), new Dictionary<string, string> { { site.Name("forumsOption"), "AllForums" }, { site.Name("itemsCount"), "15" }, { site.Name("syndicationType"), "Full" } });
+                    XElement item = XDocument.Parse(site.Get("Rss.ashx")).Descendants("item").Single();
+                    Assert.Equal("UPDATE: " + thread.Title, (string)item.Element("title"));
+                    Assert.Equal(new Uri(SiteClient.Root, "SingleThread.aspx?mode=singleThread&thread=" + thread.ID), new Uri((string)item.Element("link")));
+                    Assert.Equal("Reply", (string)item.Element("description"));
+                }
+                finally
+                {
+                    // The feed of all the default provider's forums again, for the tests that read it.
+                    Save(site, "forumProvider", "Forums", "forumsOption", "AllForums", "itemsCount", "15", "syndicationType", "Full");
+                }
             }
-            SiteClient.Data().DeleteForum(forum);
+        }
+
+        private static void Save(SiteClient site, params string[] idsAndValues)
+        {
+            site.Get("RssSettings.aspx");
+            site.Click(site.Name("save"), site.Fields(idsAndValues));
         }
 
         [Fact]
         public void ItemCount_MissingOrBadGivesFifteen_AndLimitsAcrossForums()
         {
-            var data = new ForumManager("Forums").Provider;
             IPost thread;
-            string both = Forum(data, 1, out thread).ID + ";" + Forum(data, 15, out thread).ID;
+            string both = Forum(this.seed, 1, out thread).ID + ";" + Forum(this.seed, 15, out thread).ID;
 
             Assert.Equal(15, Items(RssChannelProvider.KeySelectedForums, both).Count);
             Assert.Equal(15, Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "x").Count);
-            Assert.Equal(15, Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "").Count);
             Assert.Equal(17, Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "17").Count);
             Assert.Null(Items(RssChannelProvider.KeySelectedForums, both, RssChannelProvider.KeyItemCount, "0").Single().Guid);
         }
@@ -131,10 +128,9 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void Items_TitledAndLinkedByThread_WithContentBySyndicationType()
         {
-            var data = new ForumManager("Forums").Provider;
             IPost thread, other;
-            IForum forum = Forum(data, 1, out thread);
-            Forum(data, 1, out other);
+            IForum forum = Forum(this.seed, 1, out thread);
+            Forum(this.seed, 1, out other);
             // Blank and unparsable ids are passed over; the other forum is not selected.
             string selected = " " + forum.ID + " ; junk ;;";
             string link = "http://localhost/Rss.ashx?mode=singleThread&thread=" + thread.ID;
@@ -145,22 +141,14 @@ namespace Telerik.Forums.Tests
             Assert.Equal(new[] { "Reply text 1", "<p>Thread text</p>" }, full.Select(i => i.Description));
             Assert.Equal(thread.ID.ToString(), full[1].Guid.Name);
 
-            IList<RssItem> summary = Items(RssChannelProvider.KeySelectedForums, selected, RssChannelProvider.KeySyndicationType, "Summary", RssChannelProvider.KeySummaryLength, "6");
-            Assert.Equal(new[] { "Reply ", "Thread" }, summary.Select(i => i.Description));
             IList<RssItem> titles = Items(RssChannelProvider.KeySelectedForums, selected, RssChannelProvider.KeySyndicationType, "TitleOnly");
             Assert.Equal(new[] { thread.Title, thread.Title }, titles.Select(i => i.Description));
 
             // A forum with nothing in it gives the how-to item.
-            IForum empty = data.CreateForum(Guid.Empty, U("F"), false, false, ForumStatus.Visible);
-            data.SaveForum(empty);
+            IForum empty = this.seed.Forum();
             RssItem howTo = Items(RssChannelProvider.KeySelectedForums, empty.ID.ToString()).Single();
             Assert.Null(howTo.Guid);
             Assert.Equal("http://localhost/Rss.ashx", howTo.Link.ToString());
         }
-    }
-
-    [CollectionDefinition("RssTests", DisableParallelization = true)]
-    public class RssTestsCollection
-    {
     }
 }

@@ -32,6 +32,11 @@ namespace Telerik.Forums.Tests
             return provider;
         }
 
+        public static string U(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N");
+        }
+
         public string Html { get; private set; }
 
         public Uri Url { get; private set; }
@@ -81,6 +86,38 @@ namespace Telerik.Forums.Tests
         {
             this.Get("Login.aspx");
             this.Click(this.Name("signIn"), new Dictionary<string, string> { { this.Name("userName"), user }, { this.Name("password"), user } });
+        }
+
+        /// <summary>Clicks the postback link whose target ends with the given ID.</summary>
+        public string Follow(string id)
+        {
+            return this.PostBack(this.Target(id));
+        }
+
+        /// <summary>Field IDs and values to form names and values.</summary>
+        public Dictionary<string, string> Fields(params string[] idsAndValues)
+        {
+            var fields = new Dictionary<string, string>();
+            for (int i = 0; i < idsAndValues.Length; i += 2)
+            {
+                fields[this.Name(idsAndValues[i])] = idsAndValues[i + 1];
+            }
+            return fields;
+        }
+
+        /// <summary>The value shown in the text box or text area with the given ID.</summary>
+        public string Field(string id)
+        {
+            string name = Regex.Escape(this.Name(id));
+            Match m = Regex.Match(this.Html, "<textarea[^>]*name=\"" + name + "\"[^>]*>\\r?\\n?(.*?)</textarea>|<input[^>]*value=\"([^\"]*)\"[^>]*name=\"" + name + "\"|<input[^>]*name=\"" + name + "\"[^>]*value=\"([^\"]*)\"", RegexOptions.Singleline);
+            return WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value);
+        }
+
+        /// <summary>The first table row of the page that shows the given text.</summary>
+        public string Row(string text)
+        {
+            return Regex.Matches(this.Html, "<tr>.*?</tr>", RegexOptions.Singleline).Cast<Match>()
+                .Select(m => m.Value).First(r => Regex.IsMatch(r, ">\\s*" + Regex.Escape(text) + "\\s*<"));
         }
 
         /// <summary>The full form name of the first field whose name ends with the given ID.</summary>
@@ -152,6 +189,70 @@ namespace Telerik.Forums.Tests
         public void Dispose()
         {
             this.http.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Rows a test seeds through a provider, saved as the controls save them. Dispose deletes the
+    /// categories and forums made here or added to its lists, with their posts.
+    /// </summary>
+    public sealed class Seed : IDisposable
+    {
+        public readonly ForumProvider Data;
+        public readonly List<Guid> Categories = new List<Guid>();
+        public readonly List<Guid> Forums = new List<Guid>();
+
+        public Seed(ForumProvider data)
+        {
+            this.Data = data;
+        }
+
+        public ICategory Category(string name = null)
+        {
+            ICategory category = this.Data.CreateCategory(name ?? SiteClient.U("Category "));
+            this.Data.SaveCategory(category);
+            this.Categories.Add(category.ID);
+            return category;
+        }
+
+        public IForum Forum(ICategory category = null, ForumStatus status = ForumStatus.Visible, bool denyAnonymous = false, bool moderate = false, DateTime? created = null)
+        {
+            IForum forum = this.Data.CreateForum(category != null ? category.ID : Guid.Empty, SiteClient.U("Forum "), denyAnonymous, moderate, status);
+            forum.DateCreated = created ?? forum.DateCreated;
+            this.Data.SaveForum(forum);
+            this.Forums.Add(forum.ID);
+            return forum;
+        }
+
+        public IPost Thread(IForum forum, string owner = null, PostStatus status = PostStatus.ThreadVisible, DateTime? created = null, string content = null)
+        {
+            IPost thread = this.Data.CreatePost();
+            thread.ForumID = forum;
+            thread.Title = SiteClient.U("Thread ");
+            thread.Content = content ?? SiteClient.U("Body ");
+            thread.Owner = owner;
+            thread.Status = status;
+            thread.DateCreated = created ?? DateTime.Now;
+            this.Data.SavePost(thread);
+            return thread;
+        }
+
+        /// <summary>An untitled reply; its status is the one the provider gives unless one is named.</summary>
+        public IPost Reply(IPost parent, string owner = null, PostStatus? status = null, DateTime? created = null, string content = null)
+        {
+            IPost reply = this.Data.CreatePost(parent);
+            reply.Content = content ?? SiteClient.U("Reply ");
+            reply.Owner = owner;
+            reply.Status = status ?? reply.Status;
+            reply.DateCreated = created ?? DateTime.Now;
+            this.Data.SavePost(reply);
+            return reply;
+        }
+
+        public void Dispose()
+        {
+            this.Forums.ForEach(this.Data.DeleteForum);
+            this.Categories.ForEach(this.Data.DeleteCategory);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Telerik.Forums.Data
 		}
 
 		/// <summary>
-		/// All posts of the forum, threads and replies, newest first.
+		/// The posts of the forum that a visitor may read, newest first.
 		/// </summary>
 		public IList Posts
 		{

@@ -397,11 +397,14 @@ namespace Telerik.Forums.Data
 		}
 
 		/// <summary>
-		/// All posts of the forum, threads and replies, newest first.
+		/// The posts of the forum that a visitor may read, threads and replies, newest first:
+		/// neither hidden themselves nor in a hidden thread.
 		/// </summary>
 		public override IList GetForumPosts(Guid parentForumID)
 		{
-			return this.SelectPosts("forum_id = @forum ORDER BY date_created DESC, id", "forum", parentForumID);
+			return this.SelectPosts("forum_id = @forum AND status NOT IN (@threadHidden, @postHidden) AND NOT EXISTS (SELECT 1 FROM forum_posts t " +
+				"WHERE t.application = @app AND t.id = forum_posts.thread_id AND t.status = @threadHidden) ORDER BY date_created DESC, id",
+				"forum", parentForumID, "threadHidden", PostStatus.ThreadHidden.ToString(), "postHidden", PostStatus.PostHidden.ToString());
 		}
 
 		public override IList GetForumPosts(IForum parentForum)

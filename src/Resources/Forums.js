@@ -1,9 +1,7 @@
 // Client functions of the forums control panel.
 var Forums = {
-    panels: {},
     // Remembers the forum editor of a control panel, so that the new-forum buttons can show it.
     Create: function (panelId, editorId) {
-        Forums.panels[panelId] = editorId;
         Forums.editorId = editorId;
     }
 };

@@ -104,7 +104,7 @@ namespace Telerik.Forums.Rss
         public IList<RssItem> GetRssItems(NameValueCollection query)
         {
             IList forums;
-            ForumManager manager = new ForumManager();
+            ForumManager manager = new ForumManager(forumsProvider);
 
             // An empty selection means every forum. Initialize always leaves an array, never null.
             if (selectedForums == null || selectedForums.Length == 0)

@@ -339,6 +339,7 @@ namespace Telerik.Forums.WebControls
                     (by as WebControl).Visible = false;
                     noPosts.Visible = true;
                     lastPostAuthor.Visible = false;
+                    (goToPost as WebControl).Visible = false;
                 }
             }
 

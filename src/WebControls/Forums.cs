@@ -1076,6 +1076,7 @@ namespace Telerik.Forums.WebControls
                     (byText as WebControl).Visible = false;
                     noPosts.Visible = true;
                     lastPostAuthor.Visible = false;
+                    (goToPost as WebControl).Visible = false;
                 }
             }
         }

@@ -298,6 +298,8 @@ namespace Telerik.Forums.WebControls
 						// thread.
 						this.post = this.manager.CreatePost(this.parentId);
 						this.post.ForumID = this.manager.GetForum(this.parentForumId);
+						this.post.Owner = Telerik.Security.SecurityManager.GetCurrentUserName();
+						this.post.AuthorIP = this.Page.Request.UserHostAddress;
 					}
 					this.post.Title = this.cntEdit.TitleBox.Text;
 					this.post.Content = this.cntEdit.Content.Content;

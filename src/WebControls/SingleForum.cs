@@ -233,7 +233,7 @@ namespace Telerik.Forums.WebControls
 				// so nothing is rendered.
 				IForum forum = this.manager.GetForum(selectedForumID);
 				this.container.ForumTitle.Text = forum.Name;
-				this.dataSource = this.manager.GetForumThreads(selectedForumID, false);
+				this.dataSource = this.manager.GetForumThreads(selectedForumID, true);
 				(this.container.EmptyMessage as WebControl).Visible = (this.dataSource.Count == 0);
 				this.container.AllThreads.DataSource = this.dataSource;
 				// Handlers are attached before DataBind so that binding raises them for each row.

@@ -292,7 +292,6 @@ namespace Telerik.Forums.WebControls.Admin
                         {
                             //Here we don't have Forum selected that's why display should be NewForum
                             mode = Display.NewForum;
-                            return;
                         }
                         else
                         {

@@ -160,9 +160,8 @@ namespace Telerik.Forums.WebControls.Rss
         /// </summary>
         protected override void CreateChildControls()
         {
-            // The forum tree is filled from the manager created with the default constructor,
-            // whichever provider is selected.
-            ForumManager manager = new ForumManager();
+            // The forum tree is filled from the saved provider, or the configured default.
+            ForumManager manager = new ForumManager(this.settings != null && this.settings.ContainsKey("ForumsProvider") ? this.settings["ForumsProvider"] : null);
 
             //This is the container for the control
             container = new ControlContainer(this);

@@ -220,7 +220,7 @@ namespace Telerik.Forums.WebControls.Rss
 					{
 						return Resources.Messages.AllForums;
 					}
-					ForumManager forumManager = new ForumManager();
+					ForumManager forumManager = new ForumManager(this.settings["ForumsProvider"]);
 					StringBuilder names = new StringBuilder();
 					// The value is a semicolon-separated list of forum IDs. Entries that do not
 					// parse as a Guid, or that name no existing forum, are skipped. For example,

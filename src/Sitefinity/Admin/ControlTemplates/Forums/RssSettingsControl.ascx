@@ -1,5 +1,6 @@
 <%@ Control Language="C#" %>
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Host.Stubs" %>
+<%-- The forums RSS channel's settings form: provider, forums, thread page, item count and content. --%>
 <ul class="rssSettings">
     <li id="providerNameLi" runat="server">
         Forums provider <asp:DropDownList ID="forumProvider" runat="server" />

@@ -1,4 +1,5 @@
 <%@ Control Language="C#" %>
+<%-- The forums RSS channel's saved settings, read-only. --%>
 <ul class="rssView">
     <li id="forumProviderLi" runat="server">Forums provider: <asp:Literal ID="forumProvider" runat="server" Mode="Encode" /></li>
     <li>Forums: <asp:Literal ID="selectedForums" runat="server" Mode="Encode" /></li>
