@@ -99,10 +99,7 @@ namespace Telerik.Cms.Engine
 
         public SummarySettings(SummaryMode mode, int count, bool keepTags, string[] allowedTags)
         {
-            this.Mode = mode;
             this.Count = count;
-            this.KeepTags = keepTags;
-            this.AllowedTags = allowedTags;
         }
 
         public static SummarySettings Default
@@ -110,10 +107,7 @@ namespace Telerik.Cms.Engine
             get { return defaultSettings; }
         }
 
-        public SummaryMode Mode { get; private set; }
         public int Count { get; private set; }
-        public bool KeepTags { get; private set; }
-        public string[] AllowedTags { get; private set; }
     }
 
     public static class SummaryParser

@@ -33,7 +33,6 @@ namespace Telerik.Web
 
     public interface IControlPanelCommand
     {
-        string Title { get; }
     }
 
     /// <summary>A module whose data is guarded by security roots.</summary>

@@ -89,11 +89,8 @@ namespace Telerik.Personalization
     {
         public SettingSavedEventArgs(bool failed, string message)
         {
-            this.Failed = failed;
             this.Message = message;
         }
-
-        public bool Failed { get; private set; }
 
         public string Message { get; private set; }
     }

@@ -38,7 +38,6 @@ namespace Telerik.Web.UI
 
         protected override void InsertItem(int index, RadTreeNode item)
         {
-            item.Parent = this.parent;
             item.TreeView = this.tree ?? (this.parent == null ? null : this.parent.TreeView);
             base.InsertItem(index, item);
         }
@@ -61,8 +60,6 @@ namespace Telerik.Web.UI
         public string Text { get; set; }
 
         public string Value { get; set; }
-
-        public RadTreeNode Parent { get; internal set; }
 
         public bool Expanded { get; set; }
 

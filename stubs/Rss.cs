@@ -62,7 +62,6 @@ namespace Telerik.Rss
             this.SettingsControlType = settingsControlType;
             this.ViewControlType = viewControlType;
             this.Settings = settings;
-            this.Description = description;
         }
 
         public string Name { get; private set; }
@@ -70,7 +69,6 @@ namespace Telerik.Rss
         public string SettingsControlType { get; private set; }
         public string ViewControlType { get; private set; }
         public IDictionary<string, string> Settings { get; private set; }
-        public string Description { get; private set; }
     }
 
     public interface IRssProviderModule

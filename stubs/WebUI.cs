@@ -78,16 +78,8 @@ namespace Telerik.Cms.Web.UI
     /// </summary>
     public class GenericContainer<T> : Control, INamingContainer where T : Control
     {
-        private readonly T owner;
-
         public GenericContainer(T owner)
         {
-            this.owner = owner;
-        }
-
-        public T Owner
-        {
-            get { return this.owner; }
         }
 
         /// <summary>The control that holds the template's own controls: a loaded user control, or this.</summary>
@@ -201,10 +193,7 @@ namespace Telerik.Cms.Web.UI
     {
         public WebEditorAttribute(string editorTypeName)
         {
-            this.EditorTypeName = editorTypeName;
         }
-
-        public string EditorTypeName { get; private set; }
     }
 
     public class PropertyValueChangedEventArgs : EventArgs
