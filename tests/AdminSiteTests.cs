@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
-using Telerik.Forums.Data;
 using Xunit;
 
 namespace Telerik.Forums.Tests
@@ -154,14 +153,13 @@ namespace Telerik.Forums.Tests
         {
             this.site.Get("Sitefinity/Admin/Modules.aspx");
             Assert.Equal("/Login.aspx", this.site.Url.AbsolutePath);
-            PostgreSqlForumProvider support = SiteClient.Data("/example-support");
             string name = SiteClient.U("Support ");
             this.Admin("admin");
             this.site.PostBack(this.site.Name("providersList"), this.site.Fields("providersList", "Support"));
             this.site.PostBack(this.site.Target("createForumButton"), this.site.Fields("forumNameText", name));
-            IForum forum = support.GetForums(false).Cast<IForum>().Single(f => f.Name == name);
-            try
+            using (var support = new Seed(SiteClient.Data("/example-support")))
             {
+                support.Forums.Add(support.Data.GetForums(false).Cast<IForum>().Single(f => f.Name == name).ID);
                 Assert.DoesNotContain(this.seed.Data.GetForums(false).Cast<IForum>(), f => f.Name == name);
                 this.site.PostBack(this.InRow(name, "btnOpenForum"));
                 this.site.Follow("forumSettingsButton");
@@ -176,10 +174,6 @@ namespace Telerik.Forums.Tests
                 Assert.Contains("Forums &gt; Permissions", this.site.Html);
                 this.site.Follow("allForumsButton");
                 Assert.Contains(name, this.site.Html);
-            }
-            finally
-            {
-                support.DeleteForum(forum.ID);
             }
         }
 

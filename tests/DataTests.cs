@@ -42,16 +42,6 @@ namespace Telerik.Forums.Tests
             return items.Cast<object>().Select(i => i is IPost ? ((IPost)i).ID : i is IForum ? ((IForum)i).ID : ((ICategory)i).ID).ToArray();
         }
 
-        private ICategory Category(string name = null)
-        {
-            return this.seed.Category(name);
-        }
-
-        private IForum Forum(ICategory c, ForumStatus status = ForumStatus.Visible)
-        {
-            return this.seed.Forum(c, status);
-        }
-
         private IPost Thread(IForum f, int minute = 0, PostStatus status = PostStatus.ThreadVisible, string owner = null)
         {
             return this.seed.Thread(f, owner, status, Day.AddMinutes(minute));
@@ -65,8 +55,8 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void CategoryForumThreadReply_ReadBack()
         {
-            ICategory c = Category();
-            IForum f = Forum(c);
+            ICategory c = this.seed.Category();
+            IForum f = this.seed.Forum(c);
             IPost t = Thread(f);
             IPost r = Reply(t, 1);
 
@@ -89,14 +79,14 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void Reply_TakesParentsForumAndThread()
         {
-            IForum f = Forum(null);
+            IForum f = this.seed.Forum();
             IPost t = Thread(f);
             IPost r1 = Reply(t, 1);
             IPost r2 = Reply(r1, 2);
 
             // Set the way the controls do: parent given, thread and forum wrong or missing.
             IPost r3 = m.CreatePost();
-            r3.ForumID = Forum(null);
+            r3.ForumID = this.seed.Forum();
             r3.Parent = m.GetPost(r2.ID);
             r3.DateCreated = Day.AddMinutes(3);
             r3.Status = PostStatus.PostVisible;
@@ -119,10 +109,10 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void HiddenAndVisibleFilters()
         {
-            ICategory c = Category();
-            IForum visible = Forum(c);
-            IForum hidden = Forum(c, ForumStatus.Hidden);
-            IForum loose = Forum(null, ForumStatus.Hidden);
+            ICategory c = this.seed.Category();
+            IForum visible = this.seed.Forum(c);
+            IForum hidden = this.seed.Forum(c, ForumStatus.Hidden);
+            IForum loose = this.seed.Forum(null, ForumStatus.Hidden);
 
             Assert.Equal(new[] { visible.ID }, Ids(m.GetForums(c.ID, true)));
             Assert.Equal(2, m.GetForums(c.ID, false).Count);
@@ -148,7 +138,7 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void Ordering_NewestFirst_AndMaxAll()
         {
-            IForum f = Forum(null);
+            IForum f = this.seed.Forum();
             string owner = SiteClient.U("O");
             IPost t1 = Thread(f, 0, owner: owner);
             IPost t2 = Thread(f, 10, owner: owner);
@@ -175,8 +165,8 @@ namespace Telerik.Forums.Tests
             Assert.Single(m.GetRecentForums(0, 1));
 
             string suffix = SiteClient.U("");
-            ICategory a = Category("A" + suffix);
-            ICategory b = Category("B" + suffix);
+            ICategory a = this.seed.Category("A" + suffix);
+            ICategory b = this.seed.Category("B" + suffix);
             Assert.Equal(new[] { a.ID, b.ID }, Ids(m.GetCategories()).Where(id => id == a.ID || id == b.ID));
             Assert.Equal(new[] { b.ID, a.ID }, Ids(m.GetCategories("Name DESC")).Where(id => id == a.ID || id == b.ID));
             Assert.Equal(new[] { a.ID, b.ID }, Ids(m.GetCategoriesByIds(b.ID, a.ID)));
@@ -185,9 +175,9 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void Deletes_Cascade()
         {
-            ICategory c = Category();
-            IForum f1 = Forum(c);
-            IForum f2 = Forum(null);
+            ICategory c = this.seed.Category();
+            IForum f1 = this.seed.Forum(c);
+            IForum f2 = this.seed.Forum();
             IPost t1 = Thread(f1);
             IPost r1 = Reply(t1, 1);
             IPost t2 = Thread(f1, 2);
@@ -211,9 +201,9 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void DuplicateCategoryName_IsDbException()
         {
-            ICategory c = Category();
+            ICategory c = this.seed.Category();
             Assert.ThrowsAny<DbException>(() => m.SaveCategory(m.CreateCategory(c.Name)));
-            ICategory other = Category();
+            ICategory other = this.seed.Category();
             other.Name = c.Name;
             Assert.ThrowsAny<DbException>(() => m.SaveCategory(other));
         }
@@ -225,7 +215,7 @@ namespace Telerik.Forums.Tests
             Assert.Equal("/forums", m.Provider.Application);
             Assert.Equal("/second", second.Application);
 
-            ICategory c = Category();
+            ICategory c = this.seed.Category();
             Assert.Null(second.GetCategory(c.ID));
             Assert.DoesNotContain(c.ID, Ids(second.GetCategories()));
             ICategory same = this.second.Category(c.Name);
