@@ -81,10 +81,10 @@ namespace Telerik.Web.UI
             get { return this.nodes ?? (this.nodes = new RadTreeNodeCollection(null, this)); }
         }
 
-        /// <summary>Set by code, or else read back from the posted check boxes.</summary>
+        /// <summary>On a postback the posted check box, as if loaded after the nodes were made; else what code set.</summary>
         public bool Checked
         {
-            get { return this.isChecked ?? (this.TreeView != null && this.TreeView.IsPosted(this.Value)); }
+            get { return (this.TreeView == null ? null : this.TreeView.IsPosted(this.Value)) ?? this.isChecked == true; }
             set { this.isChecked = value; }
         }
     }
@@ -99,11 +99,11 @@ namespace Telerik.Web.UI
             get { return this.nodes ?? (this.nodes = new RadTreeNodeCollection(this, null)); }
         }
 
-        internal bool IsPosted(string value)
+        internal bool? IsPosted(string value)
         {
             if (this.Page == null || !this.Page.IsPostBack)
             {
-                return false;
+                return null;
             }
             string[] posted = this.Page.Request.Form.GetValues(this.UniqueID);
             return posted != null && System.Array.IndexOf(posted, value) >= 0;

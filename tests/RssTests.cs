@@ -75,8 +75,9 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void SavedSettings_ShapeTheFeed_AndShowAgain()
         {
-            IPost thread;
+            IPost thread, next;
             IForum forum = Forum(this.support, 1, out thread);
+            IForum other = Forum(this.support, 0, out next);
             using (var site = new SiteClient())
             {
                 site.SignIn("admin");
@@ -98,6 +99,12 @@ namespace Telerik.Forums.Tests
                     Assert.Equal("UPDATE: " + thread.Title, (string)item.Element("title"));
                     Assert.Equal(new Uri(SiteClient.Root, "SingleThread.aspx?mode=singleThread&thread=" + thread.ID), new Uri((string)item.Element("link")));
                     Assert.Equal("Reply", (string)item.Element("description"));
+
+                    // Another forum ticked alone takes the place of the saved one.
+                    Save(site, "forumProvider", "Support", "forumsOption", "ChooseForums", "selectedForums", other.ID.ToString());
+                    Assert.DoesNotContain("value=\"" + forum.ID + "\" checked", site.Html);
+                    Assert.Contains("Forums: " + other.Name + "</li>", site.Html);
+                    Assert.Equal(next.Title, (string)XDocument.Parse(site.Get("Rss.ashx")).Descendants("item").Single().Element("title"));
                 }
                 finally
                 {
