@@ -45,7 +45,7 @@ namespace Telerik.Web.UI
 
     public class RadTreeNode
     {
-        private bool? isChecked;
+        private bool isChecked;
         private RadTreeNodeCollection nodes;
         private RadTreeView treeView;
 
@@ -84,7 +84,7 @@ namespace Telerik.Web.UI
         /// <summary>On a postback the posted check box, as if loaded after the nodes were made; else what code set.</summary>
         public bool Checked
         {
-            get { return (this.TreeView == null ? null : this.TreeView.IsPosted(this.Value)) ?? this.isChecked == true; }
+            get { return (this.TreeView == null ? null : this.TreeView.IsPosted(this.Value)) ?? this.isChecked; }
             set { this.isChecked = value; }
         }
     }
