@@ -1,4 +1,11 @@
 <%@ Page Language="C#" %>
+<%-- ?forum= names the forum; ?provider= picks the forums provider (else the default). --%>
+<script runat="server">
+    void Page_Init(object sender, EventArgs e)
+    {
+        singleForum.ProviderName = Request.QueryString["provider"];
+    }
+</script>
 <!DOCTYPE html>
 <html>
 <head><title>Forum</title></head>
