@@ -138,11 +138,13 @@ namespace Telerik.Forums
 			{
 				if (securityRoots == null)
 				{
-					securityRoots = new Dictionary<string, ISecured>(Providers.Count);
+					// Filled before it is published, so no other request sees it half built.
+					Dictionary<string, ISecured> roots = new Dictionary<string, ISecured>(Providers.Count);
 					foreach (string key in Providers.Keys)
 					{
-						securityRoots.Add(key, new GlobalPermissions(key));
+						roots.Add(key, new GlobalPermissions(key));
 					}
+					securityRoots = roots;
 				}
 				return securityRoots;
 			}

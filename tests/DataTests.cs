@@ -63,6 +63,8 @@ namespace Telerik.Forums.Tests
             Assert.Equal(c.Name, m.GetCategory(c.ID).Name);
             Assert.Equal(new[] { f.ID }, Ids(m.GetCategory(c.ID).Forums));
             Assert.Equal(c.ID, m.GetForum(f.ID).Category.ID);
+            IForum made = m.CreateForum(c, "Made", true, false);
+            Assert.Equal(new object[] { c.ID, "Made", true, ForumStatus.Visible }, new object[] { made.Category.ID, made.Name, made.DenyAnonymous, made.Status });
             Assert.Equal(new[] { t.ID }, Ids(m.GetForumThreads(f.ID, false)));
             IPost read = (IPost)m.GetPosts(t.ID, false, false)[0];
             Assert.Equal(r.Content, read.Content);

@@ -100,16 +100,19 @@ namespace Telerik.Forums.Tests
                     Assert.Equal(new Uri(SiteClient.Root, "SingleThread.aspx?mode=singleThread&thread=" + thread.ID), new Uri((string)item.Element("link")));
                     Assert.Equal("Reply", (string)item.Element("description"));
 
-                    // Another forum ticked alone takes the place of the saved one.
-                    Save(site, "forumProvider", "Support", "forumsOption", "ChooseForums", "selectedForums", other.ID.ToString());
+                    // Another forum ticked alone takes the place of the saved one; an absolute https page is linked as it is.
+                    string page = "https://forums.test/Thread.aspx";
+                    Save(site, "forumProvider", "Support", "forumsOption", "ChooseForums", "selectedForums", other.ID.ToString(), "postUrl", page);
                     Assert.DoesNotContain("value=\"" + forum.ID + "\" checked", site.Html);
                     Assert.Contains("Forums: " + other.Name + "</li>", site.Html);
-                    Assert.Equal(next.Title, (string)XDocument.Parse(site.Get("Rss.ashx")).Descendants("item").Single().Element("title"));
+                    item = XDocument.Parse(site.Get("Rss.ashx")).Descendants("item").Single();
+                    Assert.Equal(next.Title, (string)item.Element("title"));
+                    Assert.Equal(page + "?mode=singleThread&thread=" + next.ID, (string)item.Element("link"));
                 }
                 finally
                 {
                     // The feed of all the default provider's forums again, for the tests that read it.
-                    Save(site, "forumProvider", "Forums", "forumsOption", "AllForums", "itemsCount", "15", "syndicationType", "Full");
+                    Save(site, "forumProvider", "Forums", "forumsOption", "AllForums", "itemsCount", "15", "syndicationType", "Full", "postUrl", "~/SingleThread.aspx");
                 }
             }
         }

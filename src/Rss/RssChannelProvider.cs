@@ -146,7 +146,7 @@ namespace Telerik.Forums.Rss
                     // the thread rather than the post.
                     item.Guid = new RssGuid(post.ID.ToString(), DBBool.False);
                     string itemLink;
-                    if (!singleThreadPage.StartsWith("http://"))
+                    if (!singleThreadPage.StartsWith("http://") && !singleThreadPage.StartsWith("https://"))
                     {
                         // resolve the link, if it's relative
                         itemLink = UriBase + singleThreadPage;
@@ -253,8 +253,8 @@ namespace Telerik.Forums.Rss
             else
             {
                 // Without a configured page, links point back at the current request URL,
-                // including its query string.
-                singleThreadPage = HttpContext.Current.Request.Url.AbsoluteUri;
+                // without its query string.
+                singleThreadPage = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Path);
             }
 
             //Parse the forum provider
@@ -319,9 +319,11 @@ namespace Telerik.Forums.Rss
                             newId = new Guid(trimmedId);
                         }
                         catch { }
-                        // An ID that cannot be parsed is still added, as Guid.Empty, so the array
-                        // length matches the number of non-blank entries.
-                        result.Add(newId);
+                        // An ID that cannot be parsed is left out.
+                        if (newId != Guid.Empty)
+                        {
+                            result.Add(newId);
+                        }
                     }
                 }
                 selectedForums = result.ToArray();

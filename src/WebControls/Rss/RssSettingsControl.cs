@@ -237,8 +237,8 @@ namespace Telerik.Forums.WebControls.Rss
                 IList forums = manager.GetForums(category.ID, false);
                 foreach(IForum forum in forums)
                 {
-                    // Hidden forums are left out of category nodes. Uncategorized forums are added
-                    // without this filter.
+                    // Hidden forums are left out of category nodes, as they are out of the
+                    // uncategorized node.
                     if (forum.Status != ForumStatus.Hidden)
                     {
                         categoryNode.Nodes.Add(new RadTreeNode(forum.Name, forum.ID.ToString()));
@@ -255,7 +255,7 @@ namespace Telerik.Forums.WebControls.Rss
 
             // all uncategorized forums
             RadTreeNode uncategorizedNode = new RadTreeNode("Uncategorized");
-            IList uncategorized = manager.GetForumsUncategorized(false);
+            IList uncategorized = manager.GetForumsUncategorized(true);
             foreach (IForum uncat in uncategorized)
             {
                 uncategorizedNode.Nodes.Add(new RadTreeNode(uncat.Name, uncat.ID.ToString()));
