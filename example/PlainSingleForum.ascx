@@ -13,7 +13,9 @@
         <asp:TemplateField HeaderText="Status">
             <ItemTemplate><asp:Label ID="threadStatus" runat="server" /></ItemTemplate>
         </asp:TemplateField>
-        <asp:ButtonField HeaderText="Thread" ButtonType="Link" CommandName="OpenThread" DataTextField="Title" />
+        <asp:TemplateField HeaderText="Thread">
+            <ItemTemplate><asp:LinkButton ID="openThread" runat="server" CommandName="OpenThread" Text='<%# HttpUtility.HtmlEncode((string)Eval("Title")) %>' /></ItemTemplate>
+        </asp:TemplateField>
         <asp:TemplateField HeaderText="Started">
             <ItemTemplate><asp:Label ID="dateCreated" runat="server" /></ItemTemplate>
         </asp:TemplateField>

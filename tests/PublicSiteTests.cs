@@ -13,6 +13,7 @@ namespace Telerik.Forums.Tests
     public class PublicSiteTests : IDisposable
     {
         private readonly Seed seed = new Seed(SiteClient.Data());
+        private readonly Seed plain = new Seed(SiteClient.Data("/example-plain"));
         private readonly SiteClient site = new SiteClient();
         private readonly ICategory category;
 
@@ -24,6 +25,7 @@ namespace Telerik.Forums.Tests
         public void Dispose()
         {
             this.seed.Dispose();
+            this.plain.Dispose();
             this.site.Dispose();
         }
 
@@ -109,6 +111,29 @@ namespace Telerik.Forums.Tests
             Assert.Contains(locked.Name, this.site.Html);
             Assert.Contains("newThreadButton1\" class=\"aspNetDisabled\">New thread<", this.site.Html);
             Assert.Throws<InvalidOperationException>(() => this.site.Target("newThreadButton1"));
+
+            // A forum view whose template has no empty message (the Plain provider's) still shows.
+            IForum bare = this.plain.Forum();
+            this.site.Get("SingleForum.aspx?provider=Plain&forum=" + bare.ID);
+            Assert.Contains(bare.Name, this.site.Html);
+        }
+
+        [Fact]
+        public void Forums_InPlace_AdminEditsAThreadThenStartsANewOneBesideIt()
+        {
+            IForum forum = this.plain.Forum(this.plain.Category());
+            IPost thread = this.plain.Thread(forum, "admin");
+            this.site.SignIn("admin");
+            this.site.Get("InPlace.aspx");
+            this.Open(forum.Name);
+            this.Open(thread.Title);
+            this.site.Follow("editThreadButton");
+            this.Save("tbThreadTitle", "Edited", "editor", "edited body");
+            this.site.Follow("backToThreadsButton");
+            this.site.Follow("newThreadButton1");
+            this.Save("tbThreadTitle", "New", "editor", "new body");
+
+            Assert.Equal(new[] { "Edited", "New" }, this.plain.Data.GetForumThreads(forum.ID, false).Cast<IPost>().Select(t => t.Title).OrderBy(t => t));
         }
 
         [Fact]
@@ -116,8 +141,15 @@ namespace Telerik.Forums.Tests
         {
             IForum forum = this.Forum();
             IPost thread = this.seed.Thread(forum, "admin");
+            thread.Title = "<i>" + thread.Title + "</i>";
+            this.seed.Data.SavePost(thread);
             this.site.SignIn("admin");
-            this.site.Get("SingleThread.aspx?thread=" + thread.ID);
+            foreach (string page in new[] { "Forums.aspx?mode=singleThread&thread=" + thread.ID, "SingleForum.aspx?forum=" + forum.ID, "SingleThread.aspx?thread=" + thread.ID })
+            {
+                this.site.Get(page);
+                Assert.Contains(">" + System.Net.WebUtility.HtmlEncode(thread.Title) + "<", this.site.Html);
+                Assert.DoesNotContain(thread.Title, this.site.Html);
+            }
 
             this.site.Follow("replyToThread");
             Assert.Equal("/EditPost.aspx", this.site.Url.AbsolutePath);
@@ -149,10 +181,15 @@ namespace Telerik.Forums.Tests
         }
 
         [Fact]
-        public void EditPost_AMemberEditsTheirOwnThreadWithoutGrantedRights_AnotherMemberIsSentToLogin()
+        public void EditPost_AMemberEditsTheirOwnThreadWithoutGrantedRights_AnotherMemberOrAVisitorIsSentToLogin()
         {
             IPost thread = this.seed.Thread(this.Forum(), "member");
             string title = SiteClient.U("Renamed ");
+            foreach (string page in new[] { "EditPost.aspx?mode=editThread&thread=", "Forums.aspx?mode=editThread&thread=" })
+            {
+                this.site.Get(page + thread.ID);
+                Assert.Equal("/Login.aspx", this.site.Url.AbsolutePath);
+            }
             this.site.SignIn("other");
             this.site.Get("EditPost.aspx?mode=editThread&thread=" + thread.ID);
             Assert.Equal("/Login.aspx", this.site.Url.AbsolutePath);

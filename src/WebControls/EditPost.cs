@@ -171,12 +171,12 @@ namespace Telerik.Forums.WebControls
 				{
 					if (first)
 					{
-						sb.AppendFormat("?{0}={1}", key, HttpContext.Current.Request.QueryString[key]);
+						sb.AppendFormat("?{0}={1}", key, HttpUtility.UrlEncode(HttpContext.Current.Request.QueryString[key]));
 						first = false;
 					}
 					else
 					{
-						sb.AppendFormat("&{0}={1}", key, HttpContext.Current.Request.QueryString[key]);
+						sb.AppendFormat("&{0}={1}", key, HttpUtility.UrlEncode(HttpContext.Current.Request.QueryString[key]));
 					}
 				}
 			}
@@ -303,7 +303,7 @@ namespace Telerik.Forums.WebControls
 								this.Page.Response.Redirect(this.loginPage);
 							}
 						}
-						else if (denyAnonymous)
+						else if (denyAnonymous || !this.manager.GetPermission(CrudRights.Modify).CheckDemand())
 						{
 							this.Page.Response.Redirect(this.loginPage);
 						}
@@ -357,7 +357,7 @@ namespace Telerik.Forums.WebControls
 								this.Page.Response.Redirect(this.loginPage);
 							}
 						}
-						else if (denyAnonymous)
+						else if (denyAnonymous || !this.manager.GetPermission(CrudRights.Modify).CheckDemand())
 						{
 							this.Page.Response.Redirect(this.loginPage);
 						}
@@ -366,7 +366,7 @@ namespace Telerik.Forums.WebControls
 						string quote = string.Empty;
 						int firstIndex = content.IndexOf("<div class=\"quote\">");
 						int lastIndex = content.LastIndexOf("</blockquote></div>") + "</blockquote></div>".Length;
-						if (firstIndex > -1 && lastIndex > -1)
+						if (firstIndex > -1 && lastIndex - "</blockquote></div>".Length > firstIndex)
 						{
 							quote = content.Substring(firstIndex, lastIndex - firstIndex);
 							firstIndex = content.IndexOf("<div class=\"quote\">");
@@ -480,7 +480,7 @@ namespace Telerik.Forums.WebControls
 				return this.manager.GetPermission(CrudRights.Modify).CheckDemand()
 					|| (!String.IsNullOrEmpty(post.Owner) && post.Owner == Telerik.Security.SecurityManager.GetCurrentUserName());
 			}
-			return !forum.DenyAnonymous;
+			return this.manager.GetPermission(CrudRights.Modify).CheckDemand();
 		}
 
 		/// <summary>

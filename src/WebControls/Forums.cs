@@ -345,7 +345,10 @@ namespace Telerik.Forums.WebControls
             singleForumDataSource = manager.GetForumThreads(selectedForumID, true);
 
             cntSingleForum.AllThreads.DataSource = singleForumDataSource;
-			(cntSingleForum.EmptyMessage as WebControl).Visible = singleForumDataSource.Count == 0;
+			if (cntSingleForum.EmptyMessage != null)
+			{
+				(cntSingleForum.EmptyMessage as WebControl).Visible = singleForumDataSource.Count == 0;
+			}
             cntSingleForum.AllThreads.RowCommand += new GridViewCommandEventHandler(AllThreads_RowCommand);
             cntSingleForum.AllThreads.RowDataBound += new GridViewRowEventHandler(AllThreads_RowDataBound);
             cntSingleForum.AllThreads.RowCreated += new GridViewRowEventHandler(AllThreads_RowCreated);
@@ -452,7 +455,7 @@ namespace Telerik.Forums.WebControls
 
             // set thread title
             IPost threadPost = manager.GetPost(selectedThreadID);
-            cntSingleThread.ThreadTitle.Text = threadPost.Title;
+            cntSingleThread.ThreadTitle.Text = HttpUtility.HtmlEncode(threadPost.Title);
             cntSingleThread.ThreadDate.Text = threadPost.DateCreated.ToString();
 
             // set thread topmost content
@@ -616,7 +619,7 @@ namespace Telerik.Forums.WebControls
 							this.Page.Response.Redirect(loginPage);
 						}
 					}
-					else if (denyAnonymous)
+					else if (denyAnonymous || !this.manager.GetPermission(CrudRights.Modify).CheckDemand())
 					{
 						this.Page.Response.Redirect(loginPage);
 					}
@@ -674,7 +677,7 @@ namespace Telerik.Forums.WebControls
 							this.Page.Response.Redirect(loginPage);
 						}
 					}
-					else if (denyAnonymous)
+					else if (denyAnonymous || !this.manager.GetPermission(CrudRights.Modify).CheckDemand())
 					{
 						this.Page.Response.Redirect(loginPage);
 					}
@@ -685,7 +688,7 @@ namespace Telerik.Forums.WebControls
                     int firstQuoteIndex = postContent.IndexOf("<div class=\"quote\">");
                     int lastQuoteIndex = postContent.LastIndexOf("</blockquote></div>") + "</blockquote></div>".Length;
 
-                    if (firstQuoteIndex > -1 && lastQuoteIndex > -1)
+                    if (firstQuoteIndex > -1 && lastQuoteIndex - "</blockquote></div>".Length > firstQuoteIndex)
                     {
                         quote = postContent.Substring(firstQuoteIndex, lastQuoteIndex - firstQuoteIndex);
 
@@ -740,12 +743,12 @@ namespace Telerik.Forums.WebControls
 				{
 					if (isFirst)
 					{
-						returnUrl.AppendFormat("?{0}={1}", item, HttpContext.Current.Request.QueryString[item]);
+						returnUrl.AppendFormat("?{0}={1}", item, HttpUtility.UrlEncode(HttpContext.Current.Request.QueryString[item]));
 						isFirst = false;
 					}
 					else
 					{
-						returnUrl.AppendFormat("&{0}={1}", item, HttpContext.Current.Request.QueryString[item]);
+						returnUrl.AppendFormat("&{0}={1}", item, HttpUtility.UrlEncode(HttpContext.Current.Request.QueryString[item]));
 					}
 				}
 			}
@@ -802,6 +805,7 @@ namespace Telerik.Forums.WebControls
 
                 case "CreateThread":
                     selectedThreadID = Guid.Empty; // is new thread
+                    selectedPostID = Guid.Empty;
                     if (string.IsNullOrEmpty(editPostPage))
                     {
                         this.mode = Mode.CreateEditThread;

@@ -234,7 +234,8 @@ namespace Telerik.Forums.WebControls
 				IForum forum = this.manager.GetForum(selectedForumID);
 				this.container.ForumTitle.Text = forum.Name;
 				this.dataSource = this.manager.GetForumThreads(selectedForumID, true);
-				(this.container.EmptyMessage as WebControl).Visible = (this.dataSource.Count == 0);
+				if (this.container.EmptyMessage != null)
+					(this.container.EmptyMessage as WebControl).Visible = (this.dataSource.Count == 0);
 				this.container.AllThreads.DataSource = this.dataSource;
 				// Handlers are attached before DataBind so that binding raises them for each row.
 				// The grid is rebound on every request, postbacks included.

@@ -111,7 +111,7 @@ namespace Telerik.Forums.WebControls
                 dataSource = manager.GetPosts(selectedThreadID, false, true);
                 IPost thread = manager.GetPost(selectedThreadID);
 
-                container.ThreadTitle.Text = thread.Title;
+                container.ThreadTitle.Text = HttpUtility.HtmlEncode(thread.Title);
                 container.ThreadDate.Text = thread.DateCreated.ToString();
                 container.ThreadContent.Text = LinkParser.ResolveLinks(thread.Content, new GetItemUrl(ContentManager.ResolveItemUrl));
 
