@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -50,8 +51,10 @@ namespace Telerik.Forums.Tests
             DateTime now = DateTime.Now;
             IForum old = this.forums.Forum(created: now.AddYears(-10)), older = this.forums.Forum(created: now), newer = this.support.Forum(created: now.AddSeconds(1));
             IPost thread = this.support.Thread(newer, "member", created: now.AddSeconds(2));
+            thread.Title = "<i>" + thread.Title + "</i>";
+            this.support.Data.SavePost(thread);
             this.support.Reply(this.support.Reply(thread, created: now.AddSeconds(3)), "admin", created: now.AddSeconds(4));
-            string threadLink = "Modules.aspx?module=Forums&amp;id=" + newer.ID + "&amp;tid=" + thread.ID + "&amp;provider=Support\">Re: " + thread.Title;
+            string threadLink = "Modules.aspx?module=Forums&amp;id=" + newer.ID + "&amp;tid=" + thread.ID + "&amp;provider=Support\">Re: " + WebUtility.HtmlEncode(thread.Title);
             using (var c = new SiteClient())
             {
                 c.SignIn("admin");
@@ -73,7 +76,7 @@ namespace Telerik.Forums.Tests
                 Assert.Contains(GridRows(c, "showLastModifiedForums"), r => r.Contains(old.Name));
 
                 c.Get("Sitefinity/Admin/Modules.aspx?module=Forums&id=" + newer.ID + "&tid=" + thread.ID + "&provider=Support");
-                Assert.Contains("Forums &gt; " + newer.Name + " &gt; " + thread.Title, c.Html);
+                Assert.Contains("Forums &gt; " + newer.Name + " &gt; " + WebUtility.HtmlEncode(thread.Title), c.Html);
                 Assert.Contains(thread.Content, c.Html);
             }
         }
