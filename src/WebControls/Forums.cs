@@ -884,7 +884,7 @@ namespace Telerik.Forums.WebControls
                     }
                     else
                     {
-                        HttpContext.Current.Response.Redirect(editPostPage + "?mode=editPost&post=" + selectedPostID.ToString() + "&parent=" + selectedParentID.ToString());
+                        HttpContext.Current.Response.Redirect(editPostPage + "?mode=editPost&post=" + selectedPostID.ToString());
                     }
                     break;
 
