@@ -45,7 +45,7 @@ namespace Telerik.Forums.Tests
         [Fact]
         public void Categories_AreCreatedRenamedAndDeleted_ADuplicateOrUncategorizedNameIsRefused()
         {
-            string a = SiteClient.U("A "), b = SiteClient.U("B "), c = SiteClient.U("C ");
+            string a = SiteClient.U("A "), b = SiteClient.U("B ") + "');\"x", c = SiteClient.U("C ");
             this.Admin("admin");
             this.site.Follow("allCategoriesButton");
             foreach (string name in new[] { a, b })
@@ -55,6 +55,8 @@ namespace Telerik.Forums.Tests
             ICategory[] stored = this.seed.Data.GetCategories().Cast<ICategory>().Where(x => x.Name == a || x.Name == b).ToArray();
             this.seed.Categories.AddRange(stored.Select(x => x.ID));
             Assert.Equal(2, stored.Length);
+            string toggle = Regex.Match(this.site.Html, "onclick=\"(ToggleDiv[^\"]*" + b.Substring(0, 34) + "[^\"]*)\"").Groups[1].Value;
+            Assert.Matches("^ToggleDiv\\('([^'\\\\]|\\\\.)*'\\); return false;$", WebUtility.HtmlDecode(toggle));
             this.site.PostBack(this.site.Target("btnCreateCategory"), this.site.Fields("categoryName", a));
             Assert.Equal("This category already exists.", Message(this.site.Html));
             this.site.PostBack(this.site.Target("btnCreateCategory"), this.site.Fields("categoryName", "UnCategorized"));
@@ -104,7 +106,7 @@ namespace Telerik.Forums.Tests
             IPost plain = this.seed.Reply(thread, "member", PostStatus.PostVisible, content: "plain words");
             this.Admin("admin", "?module=Forums&id=" + forum.ID + "&tid=" + thread.ID + "&provider=Forums");
             Assert.Contains("plain words", this.site.Html);
-            foreach (string status in new[] { "Hidden", "Locked", "Visible" })
+            foreach (string status in new[] { "Locked", "Visible", "Hidden" })
             {
                 this.site.PostBack(this.site.Name("ddlThreadStatus"), this.site.Fields("ddlThreadStatus", status));
                 Assert.Equal("Thread" + status, this.seed.Data.GetPost(thread.ID).Status.ToString());
@@ -119,7 +121,8 @@ namespace Telerik.Forums.Tests
             this.site.Follow("editThread");
             Assert.Equal(new[] { thread.Title, "first words" }, new[] { this.site.Field("tbThreadTitle"), this.site.Field("postEditor") });
             this.site.PostBack(this.site.Target("saveButton2"), this.site.Fields("tbThreadTitle", "Renamed", "postEditor", "first words!"));
-            Assert.Equal(new[] { "Renamed", "first words!" }, new[] { this.seed.Data.GetPost(thread.ID).Title, this.seed.Data.GetPost(thread.ID).Content });
+            thread = this.seed.Data.GetPost(thread.ID);
+            Assert.Equal(new object[] { "Renamed", "first words!", PostStatus.ThreadHidden }, new object[] { thread.Title, thread.Content, thread.Status });
 
             this.site.Follow("replyToThread");
             Assert.Contains("<blockquote>first words!</blockquote>", this.site.Field("tbQuote"));
@@ -134,7 +137,7 @@ namespace Telerik.Forums.Tests
         }
 
         [Fact]
-        public void AHeldReply_IsShownOnTheAdminPage_AndItsStatusButtonShowsAndHidesIt()
+        public void AHeldReply_IsShownOnTheAdminPage_ItsStatusButtonShowsAndHidesIt_AndTheAdminsReplyIsHeld()
         {
             IPost thread = this.seed.Thread(this.seed.Forum(moderate: true), "member");
             IPost held = this.seed.Reply(thread, content: "held words");
@@ -146,6 +149,10 @@ namespace Telerik.Forums.Tests
             Assert.Equal(PostStatus.PostVisible, this.seed.Data.GetPost(held.ID).Status);
             this.site.Follow("btnStatus");
             Assert.Equal(PostStatus.PostHidden, this.seed.Data.GetPost(held.ID).Status);
+
+            this.site.Follow("replyToThread");
+            this.site.PostBack(this.site.Target("saveButton1"), this.site.Fields("postEditor", "admin words"));
+            Assert.Equal(PostStatus.PostHidden, this.seed.Data.GetPosts(thread.ID, false, false).Cast<IPost>().Single(p => p.Content.EndsWith("admin words")).Status);
         }
 
         [Fact]
@@ -178,27 +185,52 @@ namespace Telerik.Forums.Tests
         }
 
         [Fact]
-        public void PostEditorPage_StartsAThreadInAForum_RepliesToIt_AndEditsAPost()
+        public void BuiltInTemplates_OfTheCommandPanelAndTheNewForumForm_CreateAForumAndGiveItsCommands()
         {
-            IForum forum = this.seed.Forum();
-            this.site.SignIn("admin");
-            this.site.Get("PostEditor.aspx?forum=" + forum.ID);
-            this.site.PostBack(this.site.Target("saveButton"), this.site.Fields("tbTitle", "Editor thread", "content", "thread words"));
-            IPost thread = this.seed.Data.GetForumThreads(forum.ID, false).Cast<IPost>().Single();
-            Assert.Equal(new[] { "Editor thread", "thread words", "admin", "127.0.0.1" }, new[] { thread.Title, thread.Content, thread.Owner, thread.AuthorIP });
-            Assert.Contains("The post is saved.", this.site.Html);
+            string name = SiteClient.U("Plain ");
+            using (var plain = new Seed(SiteClient.Data("/example-plain")))
+            {
+                this.Admin("admin", "?provider=Plain&addNew=true");
+                this.site.PostBack(this.site.Target("createForumButton"), this.site.Fields("forumNameText", name, "ddlForumStatus", "Hidden"));
+                IForum forum = plain.Data.GetForums(false).Cast<IForum>().Single(f => f.Name == name);
+                plain.Forums.Add(forum.ID);
+                Assert.Equal(new object[] { null, ForumStatus.Hidden }, new object[] { forum.Category, forum.Status });
+                this.site.PostBack(this.InRow(name, "btnOpenForum"));
+                this.site.Follow("forumSettingsButton");
+                Assert.Equal(name, this.site.Field("forumNameText"));
+                this.site.Follow("toAllForumsButton");
+                this.site.Follow("allCategoriesButton");
+                Assert.Contains("Forums &gt; Categories", this.site.Html);
+            }
+        }
 
-            this.site.Get("PostEditor.aspx?parent=" + thread.ID);
-            Assert.DoesNotContain("tbTitle", this.site.Html);
-            this.site.PostBack(this.site.Target("saveButton"), this.site.Fields("content", "reply words"));
-            IPost reply = this.seed.Data.GetPosts(thread.ID, false, false).Cast<IPost>().Single();
-            Assert.Equal(new object[] { "reply words", thread.ID, forum.ID }, new object[] { reply.Content, reply.Parent.ID, reply.ForumID.ID });
+        [Theory]
+        [InlineData("Forums", "/example")]
+        [InlineData("Plain", "/example-plain")]
+        public void PostEditorPage_StartsAThreadInAForum_RepliesToIt_AndEditsAPost(string provider, string application)
+        {
+            using (var seed = new Seed(SiteClient.Data(application)))
+            {
+                IForum forum = seed.Forum();
+                this.site.SignIn("admin");
+                this.site.Get("PostEditor.aspx?provider=" + provider + "&forum=" + forum.ID);
+                this.site.PostBack(this.site.Target("saveButton"), this.site.Fields("tbTitle", "Editor thread", "content", "thread words"));
+                IPost thread = seed.Data.GetForumThreads(forum.ID, false).Cast<IPost>().Single();
+                Assert.Equal(new[] { "Editor thread", "thread words", "admin", "127.0.0.1" }, new[] { thread.Title, thread.Content, thread.Owner, thread.AuthorIP });
+                Assert.Contains("The post is saved.", this.site.Html);
 
-            this.site.Get("PostEditor.aspx?post=" + thread.ID);
-            Assert.Equal(new[] { "Editor thread", "thread words" }, new[] { this.site.Field("tbTitle"), this.site.Field("content") });
-            this.site.PostBack(this.site.Target("saveButton"), this.site.Fields("tbTitle", "Edited thread", "content", "edited words"));
-            thread = this.seed.Data.GetPost(thread.ID);
-            Assert.Equal(new[] { "Edited thread", "edited words" }, new[] { thread.Title, thread.Content });
+                this.site.Get("PostEditor.aspx?provider=" + provider + "&parent=" + thread.ID);
+                Assert.DoesNotContain("tbTitle", this.site.Html);
+                this.site.PostBack(this.site.Target("saveButton"), this.site.Fields("content", "reply words"));
+                IPost reply = seed.Data.GetPosts(thread.ID, false, false).Cast<IPost>().Single();
+                Assert.Equal(new object[] { "reply words", thread.ID, forum.ID }, new object[] { reply.Content, reply.Parent.ID, reply.ForumID.ID });
+
+                this.site.Get("PostEditor.aspx?provider=" + provider + "&post=" + thread.ID);
+                Assert.Equal(new[] { "Editor thread", "thread words" }, new[] { this.site.Field("tbTitle"), this.site.Field("content") });
+                this.site.PostBack(this.site.Target("saveButton"), this.site.Fields("tbTitle", "Edited thread", "content", "edited words"));
+                thread = seed.Data.GetPost(thread.ID);
+                Assert.Equal(new[] { "Edited thread", "edited words" }, new[] { thread.Title, thread.Content });
+            }
         }
     }
 

@@ -404,7 +404,7 @@ namespace Telerik.Forums.WebControls
                 //forum title field
                 HtmlGenericControl title1 = new HtmlGenericControl("li");
                 TextBox forumTitle = new TextBox();
-                forumTitle.ID = "txtForumName";
+                forumTitle.ID = "forumNameText";
 
                 Label label200 = new Label();
                 label200.Text = Messages.ForumTitle + " *";
@@ -427,6 +427,18 @@ namespace Telerik.Forums.WebControls
                 description.Controls.Add(label2);
                 description.Controls.Add(forumDescription);
                 edit.Controls.Add(description);
+
+                //category ("None" for no category) and status fields
+                HtmlGenericControl lists = new HtmlGenericControl("li");
+                DropDownList forumCategory = new DropDownList();
+                forumCategory.ID = "ddlForumCategory";
+                forumCategory.AppendDataBoundItems = true;
+                forumCategory.Items.Add(new ListItem("None", "None"));
+                lists.Controls.Add(forumCategory);
+                DropDownList forumStatus = new DropDownList();
+                forumStatus.ID = "ddlForumStatus";
+                lists.Controls.Add(forumStatus);
+                edit.Controls.Add(lists);
 
                 fieldSet.Controls.Add(edit);
 

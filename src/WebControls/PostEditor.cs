@@ -357,13 +357,14 @@ namespace Telerik.Forums.WebControls
                 ul.Controls.Add(li);
 
                 var tbTitle = new TextBox();
+                tbTitle.ID = "tbTitle";
                 Label lblTitle = new Label();
+                lblTitle.ID = "lblTitle";
 
                 lblTitle.AssociatedControlID = tbTitle.ID;
                 lblTitle.Text = Messages.ItemHeadline;
                 li.Controls.Add(lblTitle);
 
-                tbTitle.ID = "headline";
                 li.Controls.Add(tbTitle);
                 RequiredFieldValidator val = new RequiredFieldValidator();
                 val.ControlToValidate = tbTitle.ID;
@@ -375,12 +376,12 @@ namespace Telerik.Forums.WebControls
                 ul.Controls.Add(li);
 
                 RadEditor richContent = new RadEditor();
+                richContent.ID = "content";
                 Label lblRte = new Label();
                 lblRte.AssociatedControlID = richContent.ID;
                 lblRte.Text = Messages.PostContent;
                 li.Controls.Add(lblRte);
 
-                richContent.ID = "content";
                 li.Controls.Add(richContent);
                 val = new RequiredFieldValidator();
                 val.ControlToValidate = richContent.ID;
@@ -391,12 +392,15 @@ namespace Telerik.Forums.WebControls
                 li = new HtmlGenericControl("li");
                 ul.Controls.Add(li);
 
-                Button button = new Button();
-                button.ID = "saveButton";
-                button.Text = Messages.SaveChanges;
-                li.Controls.Add(button);
+                // The editor sets the save text in saveButtonLiteral.
+                LinkButton saveButton = new LinkButton();
+                saveButton.ID = "saveButton";
+                Literal saveButtonLiteral = new Literal();
+                saveButtonLiteral.ID = "saveButtonLiteral";
+                saveButton.Controls.Add(saveButtonLiteral);
+                li.Controls.Add(saveButton);
 
-                button = new Button();
+                Button button = new Button();
                 button.ID = "cancelButton";
                 // Cancel skips validation, so empty required fields never block leaving the form.
                 button.CausesValidation = false;

@@ -403,8 +403,8 @@ namespace Telerik.Forums.WebControls.Admin
 
         /// <summary>
         /// Built-in menu used when the provider names no template: a title, the provider drop-down,
-        /// and a definition list of the all-boards and permissions commands with their
-        /// descriptions.
+        /// and a definition list of the all-boards, categories and permissions commands with their
+        /// descriptions; then a list of a board's commands.
         /// </summary>
         class DefaultCommandPanelTemplate : ITemplate
         {
@@ -417,8 +417,13 @@ namespace Telerik.Forums.WebControls.Admin
                 heading.InnerText = Messages.CommandPanelTitle;
                 container.Controls.Add(heading);
 
+                // The forums commands; the forum commands are in postsCommands below.
+                PlaceHolder forumsCommands = new PlaceHolder();
+                forumsCommands.ID = "forumsCommands";
+                container.Controls.Add(forumsCommands);
+
                 HtmlGenericControl div = new HtmlGenericControl("div");
-                container.Controls.Add(div);
+                forumsCommands.Controls.Add(div);
 
                 DropDownList providers = new DropDownList();
                 providers.ID = "providersList";
@@ -447,6 +452,14 @@ namespace Telerik.Forums.WebControls.Admin
                 HtmlGenericControl dd = new HtmlGenericControl("dd");
                 dd.InnerText = Messages.AllForumsCommandDescription;
                 menu.Controls.Add(dd);
+
+                HtmlGenericControl dtCategories = new HtmlGenericControl("dt");
+                LinkButton allCategoriesButton = new LinkButton();
+                allCategoriesButton.ID = "allCategoriesButton";
+                allCategoriesButton.Text = Messages.Categories;
+                allCategoriesButton.CausesValidation = false;
+                dtCategories.Controls.Add(allCategoriesButton);
+                menu.Controls.Add(dtCategories);
 
                 HtmlGenericControl ddPlaceHolder = new HtmlGenericControl("dd");
                 HtmlGenericControl ul = new HtmlGenericControl("ul");                
@@ -480,7 +493,29 @@ namespace Telerik.Forums.WebControls.Admin
 
                 menu.Controls.Add(forumsPermissions);
 
-                container.Controls.Add(menu);
+                forumsCommands.Controls.Add(menu);
+
+                //---------------
+                // FORUM COMMANDS (each item's ID ends in "Li"; the panel hides newPostsLi)
+                //---------------
+                PlaceHolder postsCommands = new PlaceHolder();
+                postsCommands.ID = "postsCommands";
+                HtmlGenericControl postsMenu = new HtmlGenericControl("ul");
+                string[] commands = { "allThreadsButton", Messages.ViewForum, "newPostsButton", Messages.Posts,
+                    "forumSettingsButton", Messages.ForumSettingsTitle, "toAllForumsButton", Messages.BackToAllForums };
+                for (int i = 0; i < commands.Length; i += 2)
+                {
+                    HtmlGenericControl li = new HtmlGenericControl("li");
+                    li.ID = commands[i].Replace("Button", "Li");
+                    LinkButton command = new LinkButton();
+                    command.ID = commands[i];
+                    command.Text = commands[i + 1];
+                    command.CausesValidation = false;
+                    li.Controls.Add(command);
+                    postsMenu.Controls.Add(li);
+                }
+                postsCommands.Controls.Add(postsMenu);
+                container.Controls.Add(postsCommands);
             }
         }
 

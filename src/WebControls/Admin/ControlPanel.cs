@@ -316,6 +316,7 @@ namespace Telerik.Forums.WebControls.Admin
                     {
                         mode = Display.ViewThread;
                         selectedThreadId = tid;
+                        selectedForumId = manager.GetPost( tid ).ForumID.ID;
                     }
 
                 }
@@ -1087,7 +1088,7 @@ namespace Telerik.Forums.WebControls.Admin
                 post.Parent = null;
                 post.Thread = null;
                 post.Title = cntEditPost.ThreadTitle.Text;
-                post.Status = PostStatus.ThreadVisible;
+                post.Status = selectedPostId == Guid.Empty ? PostStatus.ThreadVisible : post.Status;
             }
             else
             {
@@ -1471,7 +1472,7 @@ namespace Telerik.Forums.WebControls.Admin
 
                 LinkButton renameButton = ( LinkButton )e.Row.FindControl( "renameButton" );
                 ICategory rawCat = (ICategory)e.Row.DataItem;
-                renameButton.Attributes[ "onclick" ] = "ToggleDiv('renamePopup" + rawCat.Name + "'); return false;";
+                renameButton.Attributes[ "onclick" ] = "ToggleDiv('renamePopup" + HttpUtility.JavaScriptStringEncode( rawCat.Name ) + "'); return false;";
 
                 IEditableTextControl txtCpnmae = ( IEditableTextControl )e.Row.FindControl( "tbCategoryName" );
                 txtCpnmae.Text = rawCat.Name;

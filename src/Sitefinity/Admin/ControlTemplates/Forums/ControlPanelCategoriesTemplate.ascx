@@ -15,7 +15,7 @@
         <asp:BoundField DataField="Description" HeaderText="Description" />
         <asp:TemplateField><ItemTemplate>
             <asp:LinkButton ID="renameButton" runat="server" Text="Rename" />
-            <div id="renamePopup<%# Eval("Name") %>" style="display:none">
+            <div id="renamePopup<%# HttpUtility.HtmlAttributeEncode((string)Eval("Name")) %>" style="display:none">
                 <asp:TextBox ID="tbCategoryName" runat="server" />
                 <asp:RequiredFieldValidator ID="rfvRename" runat="server" ControlToValidate="tbCategoryName" Text="Required" />
                 <asp:LinkButton ID="btnSubmitRename" runat="server" Text="Save" />
