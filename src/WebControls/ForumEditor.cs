@@ -254,10 +254,9 @@ namespace Telerik.Forums.WebControls
                 //select the forum's category
                 if (forum.Category != null)
                 {
-                    // Matching is by category name; when two categories share a name the first
-                    // match is selected. A missing "None" item or an unknown name throws a null
-                    // reference.
-                    settingsContainer.Category.Items.FindByText(forum.Category.Name).Selected = true;
+                    // Matching is by category ID; for a forum without a category a missing "None"
+                    // item throws a null reference.
+                    settingsContainer.Category.Items.FindByValue(forum.Category.ID.ToString()).Selected = true;
                 }
                 else
                 {

@@ -292,6 +292,8 @@ namespace Telerik.Forums.WebControls
                     // The Create right is demanded before anything is created or saved. If the
                     // demand fails, nothing is persisted and Saved is not raised.
                     this.manager.GetPermission(CrudRights.Create).Demand(); 
+					if (!this.Page.IsValid)
+						break;
 					if (this.post == null)
 					{
 						// A new post is created under parentId, which is Guid.Empty for a new
@@ -362,7 +364,7 @@ namespace Telerik.Forums.WebControls
                 lblTitle.ID = "lblTitle";
 
                 lblTitle.AssociatedControlID = tbTitle.ID;
-                lblTitle.Text = Messages.ItemHeadline;
+                lblTitle.Controls.Add(new LiteralControl(Messages.ItemHeadline));
                 li.Controls.Add(lblTitle);
 
                 li.Controls.Add(tbTitle);
@@ -370,7 +372,8 @@ namespace Telerik.Forums.WebControls
                 val.ControlToValidate = tbTitle.ID;
                 val.ErrorMessage = Messages.RequiredField;
                 val.Text = Messages.RequiredField;
-                li.Controls.Add(val);
+                // in the label, so it is hidden with it for a reply
+                lblTitle.Controls.Add(val);
 
                 li = new HtmlGenericControl("li");
                 ul.Controls.Add(li);

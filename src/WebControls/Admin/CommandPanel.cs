@@ -351,7 +351,7 @@ namespace Telerik.Forums.WebControls.Admin
         {
             // The new provider is pushed to the control panel too, so both panels show data from
             // the same provider.
-            this.providerName = ((ListControl)sender).SelectedValue;
+            this.ProviderName = ((ListControl)sender).SelectedValue;
             ((ControlPanel)this.ControlPanel).ProviderName = this.providerName;
 
             this.RecreateChildControls();

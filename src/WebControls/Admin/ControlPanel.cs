@@ -176,7 +176,7 @@ namespace Telerik.Forums.WebControls.Admin
                     case Display.Permissions:
                         return Messages.ModuleTitle + " > " + Messages.Permissions;
                     case Display.ViewForum:
-                        return Resources.Messages.ModuleTitle + " > " + selectedForum.Name;
+                        return Resources.Messages.ModuleTitle + " > " + Resources.Messages.ViewForum;
                     case Display.AllCategories:
                         return Resources.Messages.ModuleTitle + " > " + Resources.Messages.Categories;
                 }
@@ -805,9 +805,9 @@ namespace Telerik.Forums.WebControls.Admin
             cntThread.AllPosts.ItemCommand += new RepeaterCommandEventHandler(Button_Command);
             cntThread.AllPosts.DataBind();
 
-            if ( !string.IsNullOrEmpty( message ) && cntFrm.Message != null )
+            if ( !string.IsNullOrEmpty( message ) && cntThread.Message != null )
             {
-                cntFrm.Message.Message = message;
+                cntThread.Message.Message = message;
             }
         }
 
@@ -856,7 +856,7 @@ namespace Telerik.Forums.WebControls.Admin
         private void forumEditor_Canceled( object sender, EventArgs e )
         {
             mode = Display.ViewForum;
-            Clear();
+            base.ChildControlsCreated = false;
         }
 
         private void forumEditor_Saved( object sender, ForumEditorEventArgs e )
@@ -1154,9 +1154,9 @@ namespace Telerik.Forums.WebControls.Admin
                         try
                         {
                             manager.SaveCategory( category );
+                            DisplayMode = Display.AllCategories;
                             cntCategories.Message.Message = Messages.CreateCategorySuccess;
                             cntCategories.Message.Mode = MessageMode.Success;
-                            DisplayMode = Display.AllCategories;
                         }
                         catch ( System.Data.Common.DbException )
                         {
@@ -1308,8 +1308,8 @@ namespace Telerik.Forums.WebControls.Admin
             selectedForumId = e.ForumId;
             if ( cntAll.Message != null )
             {
-                cntAll.Message.Message = Messages.ForumSaved;
-                cntAll.Message.Mode = MessageMode.Success ;
+                message = Messages.ForumSaved;
+                msgMode = MessageMode.Success ;
             }
             OnModeChanged( EventArgs.Empty );
             DisplayMode = Display.AllForums;
