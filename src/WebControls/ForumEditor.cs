@@ -254,10 +254,9 @@ namespace Telerik.Forums.WebControls
                 //select the forum's category
                 if (forum.Category != null)
                 {
-                    // Matching is by category name; when two categories share a name the first
-                    // match is selected. A missing "None" item or an unknown name throws a null
-                    // reference.
-                    settingsContainer.Category.Items.FindByText(forum.Category.Name).Selected = true;
+                    // Matching is by category ID; for a forum without a category a missing "None"
+                    // item throws a null reference.
+                    settingsContainer.Category.Items.FindByValue(forum.Category.ID.ToString()).Selected = true;
                 }
                 else
                 {
@@ -404,7 +403,7 @@ namespace Telerik.Forums.WebControls
                 //forum title field
                 HtmlGenericControl title1 = new HtmlGenericControl("li");
                 TextBox forumTitle = new TextBox();
-                forumTitle.ID = "txtForumName";
+                forumTitle.ID = "forumNameText";
 
                 Label label200 = new Label();
                 label200.Text = Messages.ForumTitle + " *";
@@ -427,6 +426,18 @@ namespace Telerik.Forums.WebControls
                 description.Controls.Add(label2);
                 description.Controls.Add(forumDescription);
                 edit.Controls.Add(description);
+
+                //category ("None" for no category) and status fields
+                HtmlGenericControl lists = new HtmlGenericControl("li");
+                DropDownList forumCategory = new DropDownList();
+                forumCategory.ID = "ddlForumCategory";
+                forumCategory.AppendDataBoundItems = true;
+                forumCategory.Items.Add(new ListItem("None", "None"));
+                lists.Controls.Add(forumCategory);
+                DropDownList forumStatus = new DropDownList();
+                forumStatus.ID = "ddlForumStatus";
+                lists.Controls.Add(forumStatus);
+                edit.Controls.Add(lists);
 
                 fieldSet.Controls.Add(edit);
 

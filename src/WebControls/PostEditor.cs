@@ -292,6 +292,8 @@ namespace Telerik.Forums.WebControls
                     // The Create right is demanded before anything is created or saved. If the
                     // demand fails, nothing is persisted and Saved is not raised.
                     this.manager.GetPermission(CrudRights.Create).Demand(); 
+					if (!this.Page.IsValid)
+						break;
 					if (this.post == null)
 					{
 						// A new post is created under parentId, which is Guid.Empty for a new
@@ -357,30 +359,32 @@ namespace Telerik.Forums.WebControls
                 ul.Controls.Add(li);
 
                 var tbTitle = new TextBox();
+                tbTitle.ID = "tbTitle";
                 Label lblTitle = new Label();
+                lblTitle.ID = "lblTitle";
 
                 lblTitle.AssociatedControlID = tbTitle.ID;
-                lblTitle.Text = Messages.ItemHeadline;
+                lblTitle.Controls.Add(new LiteralControl(Messages.ItemHeadline));
                 li.Controls.Add(lblTitle);
 
-                tbTitle.ID = "headline";
                 li.Controls.Add(tbTitle);
                 RequiredFieldValidator val = new RequiredFieldValidator();
                 val.ControlToValidate = tbTitle.ID;
                 val.ErrorMessage = Messages.RequiredField;
                 val.Text = Messages.RequiredField;
-                li.Controls.Add(val);
+                // in the label, so it is hidden with it for a reply
+                lblTitle.Controls.Add(val);
 
                 li = new HtmlGenericControl("li");
                 ul.Controls.Add(li);
 
                 RadEditor richContent = new RadEditor();
+                richContent.ID = "content";
                 Label lblRte = new Label();
                 lblRte.AssociatedControlID = richContent.ID;
                 lblRte.Text = Messages.PostContent;
                 li.Controls.Add(lblRte);
 
-                richContent.ID = "content";
                 li.Controls.Add(richContent);
                 val = new RequiredFieldValidator();
                 val.ControlToValidate = richContent.ID;
@@ -391,12 +395,15 @@ namespace Telerik.Forums.WebControls
                 li = new HtmlGenericControl("li");
                 ul.Controls.Add(li);
 
-                Button button = new Button();
-                button.ID = "saveButton";
-                button.Text = Messages.SaveChanges;
-                li.Controls.Add(button);
+                // The editor sets the save text in saveButtonLiteral.
+                LinkButton saveButton = new LinkButton();
+                saveButton.ID = "saveButton";
+                Literal saveButtonLiteral = new Literal();
+                saveButtonLiteral.ID = "saveButtonLiteral";
+                saveButton.Controls.Add(saveButtonLiteral);
+                li.Controls.Add(saveButton);
 
-                button = new Button();
+                Button button = new Button();
                 button.ID = "cancelButton";
                 // Cancel skips validation, so empty required fields never block leaving the form.
                 button.CausesValidation = false;
