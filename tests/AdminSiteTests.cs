@@ -82,7 +82,7 @@ namespace Telerik.Forums.Tests
         public void AForumsThreads_ANewThreadIsSaved_AndDeletedFromTheList_OpenedFromALinkWithId()
         {
             IForum forum = this.seed.Forum();
-            string title = SiteClient.U("Thread ");
+            string title = "<i>" + SiteClient.U("Thread ") + "</i>", shown = WebUtility.HtmlEncode(title);
             this.Admin("admin", "?module=Forums&id=" + forum.ID);
             Assert.Contains("Forums &gt; " + forum.Name, this.site.Html);
 
@@ -90,12 +90,13 @@ namespace Telerik.Forums.Tests
             this.site.PostBack(this.site.Target("saveButton1"), this.site.Fields("tbThreadTitle", title, "postEditor", "first words"));
             IPost thread = this.seed.Data.GetForumThreads(forum.ID, false).Cast<IPost>().Single();
             Assert.Equal(new object[] { title, "first words", "admin", PostStatus.ThreadVisible }, new object[] { thread.Title, thread.Content, thread.Owner, thread.Status });
-            Assert.Contains("Forums &gt; " + forum.Name + " &gt; " + title, this.site.Html);
+            Assert.Contains("Forums &gt; " + forum.Name + " &gt; " + shown, this.site.Html);
+            Assert.Contains("<h2>" + shown + "</h2>", this.site.Html);
 
             this.site.Follow("btnToAllThreads");
-            this.site.PostBack(this.InRow(title, "btnDeleteThread"));
+            this.site.PostBack(this.InRow(shown, "btnDeleteThread"));
             Assert.Empty(this.seed.Data.GetForumThreads(forum.ID, false));
-            Assert.DoesNotContain(title, this.site.Html);
+            Assert.DoesNotContain(shown, this.site.Html);
         }
 
         [Fact]

@@ -693,7 +693,7 @@ namespace Telerik.Forums.WebControls.Admin
 
             IPost thread = manager.GetPost( this.selectedThreadId );
 
-            cntThread.ThreadTitle.Text = thread.Title;
+            cntThread.ThreadTitle.Text = HttpUtility.HtmlEncode(thread.Title);
 
             cntThread.BackToAllThreads.CommandName = "BackToAllThreads";
             cntThread.BackToAllThreads.Command += new CommandEventHandler( Button_Command );
@@ -1573,7 +1573,7 @@ namespace Telerik.Forums.WebControls.Admin
 
                 LinkButton selectThread = ( LinkButton )row.FindControl( "btnSelectThread" );
                 selectThread.CommandArgument = ( (IPost)row.DataItem ).ID.ToString();
-                selectThread.Text = ( (IPost)row.DataItem ).Title;
+                selectThread.Text = HttpUtility.HtmlEncode( ( (IPost)row.DataItem ).Title );
 
                 ITextControl threadStatus = ( ITextControl )row.FindControl( "threadStatus" );
 
