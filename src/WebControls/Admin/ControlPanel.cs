@@ -1306,11 +1306,8 @@ namespace Telerik.Forums.WebControls.Admin
         private void editor_Saved( object sender, ForumEditorEventArgs e )
         {
             selectedForumId = e.ForumId;
-            if ( cntAll.Message != null )
-            {
-                message = Messages.ForumSaved;
-                msgMode = MessageMode.Success ;
-            }
+            message = Messages.ForumSaved;
+            msgMode = MessageMode.Success ;
             OnModeChanged( EventArgs.Empty );
             DisplayMode = Display.AllForums;
         }
