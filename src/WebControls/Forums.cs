@@ -487,22 +487,22 @@ namespace Telerik.Forums.WebControls
             cntSingleThread.EditThreadButton.CommandArgument = threadPost.ID.ToString();
 
             (cntSingleThread.EditThreadButton as WebControl).Enabled = threadPost.Status != PostStatus.ThreadLocked && threadPost.ForumID.Status != ForumStatus.Locked;
-            (cntSingleThread.EditThreadButton as WebControl).Visible = this.manager.GetPermission(CrudRights.Modify).CheckDemand() || ((IPost)threadPost).Owner == SecurityManager.GetCurrentUserName()
-                && !String.IsNullOrEmpty(((IPost)threadPost).Owner);
+            (cntSingleThread.EditThreadButton as WebControl).Visible = this.manager.GetPermission(CrudRights.Modify).CheckDemand() || threadPost.Owner == SecurityManager.GetCurrentUserName()
+                && !String.IsNullOrEmpty(threadPost.Owner);
 
             // create delete thread button
 
             cntSingleThread.DeleteThreadButton.CommandName = "DeletePost";
             cntSingleThread.DeleteThreadButton.Command += new CommandEventHandler(Button_Command);
-            cntSingleThread.DeleteThreadButton.CommandArgument = (threadPost).ID.ToString();
+            cntSingleThread.DeleteThreadButton.CommandArgument = threadPost.ID.ToString();
 
             if (threadPost.Status != PostStatus.ThreadLocked && threadPost.ForumID.Status != ForumStatus.Locked)
             {
                 (cntSingleThread.DeleteThreadButton as LinkButton).Attributes["onclick"] = "return confirm('" + Resources.AreYouSurePosts + "');";
             }
 
-            (cntSingleThread.DeleteThreadButton as WebControl).Visible = this.manager.GetPermission(CrudRights.Delete).CheckDemand() || ((IPost)threadPost).Owner == SecurityManager.GetCurrentUserName()
-                && !String.IsNullOrEmpty(((IPost)threadPost).Owner);
+            (cntSingleThread.DeleteThreadButton as WebControl).Visible = this.manager.GetPermission(CrudRights.Delete).CheckDemand() || threadPost.Owner == SecurityManager.GetCurrentUserName()
+                && !String.IsNullOrEmpty(threadPost.Owner);
 
             (cntSingleThread.DeleteThreadButton as WebControl).Enabled = threadPost.Status != PostStatus.ThreadLocked && threadPost.ForumID.Status != ForumStatus.Locked;
 
