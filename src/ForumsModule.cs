@@ -165,7 +165,7 @@ namespace Telerik.Forums
 
         #endregion
 
-        #region Securitry Members
+        #region Security Members
 
         public override Telerik.Security.Permissions.ISecured SecurityRoot
         {
