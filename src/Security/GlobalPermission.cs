@@ -68,7 +68,7 @@ namespace Telerik.Forums.Security
             // Unrestricted users pass without the base rights check.
             if (SecurityManager.IsCurrentUserUnrestricted())
             {
-                return true; //administator or other privileged person
+                return true; //administrator or other privileged person
             }
 
             return base.CheckDemand();
