@@ -51,8 +51,7 @@ namespace Telerik.Forums
                 {
                     this.replaced = true;
 
-                    string resourceDescription = Messages.ResourceManager.GetString(this.resourceStringName);
-                    this.DescriptionValue = resourceDescription;
+                    this.DescriptionValue = Messages.ResourceManager.GetString(this.resourceStringName);
                 }
                 return base.Description;
             }
