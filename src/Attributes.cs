@@ -38,9 +38,9 @@ namespace Telerik.Forums
         private bool replaced;
         private string resourceStringName;
 
-        internal WebSysDescriptionAttribute(string resouceDescription)
+        internal WebSysDescriptionAttribute(string resourceStringName)
         {
-            this.resourceStringName = resouceDescription;
+            this.resourceStringName = resourceStringName;
         }
 
         public override string Description
