@@ -358,9 +358,7 @@ namespace Telerik.Forums.Rss
         private string StripHtml(string description)
         {
             // The lazy match removes each tag, including tags that span several lines.
-            string result = Regex.Replace(description, @"<(.|\n)*?>", string.Empty); //striphtml
-
-            return result;
+            return Regex.Replace(description, @"<(.|\n)*?>", string.Empty); //striphtml
         }
         #endregion
     }
