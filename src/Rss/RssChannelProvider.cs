@@ -94,7 +94,7 @@ namespace Telerik.Forums.Rss
 
         #endregion
 
-        #region Public Method
+        #region Public Methods
 
         /// <summary>
         /// Returns the RSS items for the channel.
