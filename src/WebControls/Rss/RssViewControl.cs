@@ -173,12 +173,12 @@ namespace Telerik.Forums.WebControls.Rss
 			this.container.ItemCount.Text = this.GetValue("ItemCount", this.settings["ItemCount"]);
 			this.container.SelectedForums.Text = this.GetValue("SelectedForums", this.settings["SelectedForums"]);
 			this.container.PostUrl.Text = this.GetValue("SingleThreadUrl", this.settings["SingleThreadUrl"]);
-			string text;
+			string summaryLength;
 			// SummaryLength is the only optional key. When it is absent,
 			// SummarySettings.Default.Count is shown instead.
-			if (this.settings.TryGetValue("SummaryLength", out text))
+			if (this.settings.TryGetValue("SummaryLength", out summaryLength))
 			{
-				this.container.SummaryLength.Text = this.GetValue("SummaryLength", text);
+				this.container.SummaryLength.Text = this.GetValue("SummaryLength", summaryLength);
 			}
 			else
 			{
