@@ -217,9 +217,9 @@ namespace Telerik.Forums.WebControls.Rss
             this.container.ProviderNameLi.Visible = ctrl.Items.Count > 1;
 
             // bind SyndicationTypes
-            container.SyndicationType.Items.Add(new ListItem(Messages.FullDD, Enum.GetValues(typeof(SyndicationType)).GetValue(0).ToString()));
-            container.SyndicationType.Items.Add(new ListItem(Messages.SummaryDD, Enum.GetValues(typeof(SyndicationType)).GetValue(1).ToString()));
-            container.SyndicationType.Items.Add(new ListItem(Messages.TitleOnlyDD, Enum.GetValues(typeof(SyndicationType)).GetValue(2).ToString()));
+            container.SyndicationType.Items.Add(new ListItem(Messages.FullDD, SyndicationType.Full.ToString()));
+            container.SyndicationType.Items.Add(new ListItem(Messages.SummaryDD, SyndicationType.Summary.ToString()));
+            container.SyndicationType.Items.Add(new ListItem(Messages.TitleOnlyDD, SyndicationType.TitleOnly.ToString()));
             
             // postUrl
             PropertyDescriptor descriptor = Properties.Find("PostUrl", false);
