@@ -350,7 +350,7 @@ namespace Telerik.Forums.Rss
 
         private string CreatePostSummary(string description)
         {
-            // strip the html elements if their text is more than the summaryCount
+            // strip the html elements if their text is more than the summaryLength
             SummarySettings settings = new SummarySettings(SummarySettings.SummaryMode.ByChar, summaryLength, false, new string[0]);
             return SummaryParser.GetSummary(description, settings);
         }
