@@ -399,22 +399,22 @@ namespace Telerik.Forums.WebControls.Admin
             }
         }
 
-        private void SetFaqVisibility(FaqContainer faqContiner)
+        private void SetFaqVisibility(FaqContainer faqContainer)
         {
-            if (faqContiner.FaqSection != null)
+            if (faqContainer.FaqSection != null)
             {
                 var showFaq = PersonalizationManager.DefaultInstance.GetGlobalValue<bool>("showFaq", true);
-                faqContiner.FaqSection.Visible = showFaq;
-                if (!showFaq && faqContiner.WorkAreaSection != null)
+                faqContainer.FaqSection.Visible = showFaq;
+                if (!showFaq && faqContainer.WorkAreaSection != null)
                 {
-                    string workAreaCssClass = faqContiner.WorkAreaSection.Attributes["class"];
+                    string workAreaCssClass = faqContainer.WorkAreaSection.Attributes["class"];
                     if (string.IsNullOrEmpty(workAreaCssClass))
                         workAreaCssClass = string.Empty;
 
                     if (!workAreaCssClass.Contains("noInfoColumn"))
                         workAreaCssClass += " noInfoColumn";
 
-                    faqContiner.WorkAreaSection.Attributes["class"] = workAreaCssClass;
+                    faqContainer.WorkAreaSection.Attributes["class"] = workAreaCssClass;
                 }
             }
         }
