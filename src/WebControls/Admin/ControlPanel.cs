@@ -1890,7 +1890,7 @@ namespace Telerik.Forums.WebControls.Admin
             private bool optionalLoaded = false;
 
             private Telerik.Cms.Web.UI.MessageControl msgCtrl;
-            private GridView allGategories;
+            private GridView allCategories;
             private IEditableTextControl categoryName;
             private IButtonControl createCategory;
             private PlaceHolder emptyWindow;
@@ -1904,11 +1904,11 @@ namespace Telerik.Forums.WebControls.Admin
             {
                 get
                 {
-                    if ( allGategories == null )
+                    if ( allCategories == null )
                     {
-                        allGategories = FindRequiredControl<GridView>( "allCategories" );
+                        allCategories = FindRequiredControl<GridView>( "allCategories" );
                     }
-                    return allGategories;
+                    return allCategories;
                 }
             }
 
