@@ -1471,8 +1471,8 @@ namespace Telerik.Forums.WebControls.Admin
                 ICategory rawCat = (ICategory)e.Row.DataItem;
                 renameButton.Attributes[ "onclick" ] = "ToggleDiv('renamePopup" + HttpUtility.JavaScriptStringEncode( rawCat.Name ) + "'); return false;";
 
-                IEditableTextControl txtCpnmae = ( IEditableTextControl )e.Row.FindControl( "tbCategoryName" );
-                txtCpnmae.Text = rawCat.Name;
+                IEditableTextControl txtCategoryName = ( IEditableTextControl )e.Row.FindControl( "tbCategoryName" );
+                txtCategoryName.Text = rawCat.Name;
 
                 LinkButton submitRename = ( LinkButton )e.Row.FindControl( "btnSubmitRename" );
                 submitRename.CommandName = "RenameCategory";
