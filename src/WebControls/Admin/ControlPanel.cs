@@ -778,9 +778,9 @@ namespace Telerik.Forums.WebControls.Admin
                 cntThread.UserProfile.Username = thread.Owner;
                 ( (WebControl)cntThread.AnonymousName ).Visible = false;
 
-                IList threadPosts = manager.GetPostsByAuthor( thread.Owner );
+                IList authorPosts = manager.GetPostsByAuthor( thread.Owner );
 
-                cntThread.AuthorPostCount.Text = threadPosts.Count.ToString();
+                cntThread.AuthorPostCount.Text = authorPosts.Count.ToString();
                 cntThread.AuthorRole.Text = Roles.IsUserInRole( thread.Owner, "Administrators" ) ? "Administrator" : string.Empty;
             }
 
