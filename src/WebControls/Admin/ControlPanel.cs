@@ -399,22 +399,22 @@ namespace Telerik.Forums.WebControls.Admin
             }
         }
 
-        private void SetFaqVisibility(FaqContainer faqContiner)
+        private void SetFaqVisibility(FaqContainer faqContainer)
         {
-            if (faqContiner.FaqSection != null)
+            if (faqContainer.FaqSection != null)
             {
                 var showFaq = PersonalizationManager.DefaultInstance.GetGlobalValue<bool>("showFaq", true);
-                faqContiner.FaqSection.Visible = showFaq;
-                if (!showFaq && faqContiner.WorkAreaSection != null)
+                faqContainer.FaqSection.Visible = showFaq;
+                if (!showFaq && faqContainer.WorkAreaSection != null)
                 {
-                    string workAreaCssClass = faqContiner.WorkAreaSection.Attributes["class"];
+                    string workAreaCssClass = faqContainer.WorkAreaSection.Attributes["class"];
                     if (string.IsNullOrEmpty(workAreaCssClass))
                         workAreaCssClass = string.Empty;
 
                     if (!workAreaCssClass.Contains("noInfoColumn"))
                         workAreaCssClass += " noInfoColumn";
 
-                    faqContiner.WorkAreaSection.Attributes["class"] = workAreaCssClass;
+                    faqContainer.WorkAreaSection.Attributes["class"] = workAreaCssClass;
                 }
             }
         }
@@ -778,9 +778,9 @@ namespace Telerik.Forums.WebControls.Admin
                 cntThread.UserProfile.Username = thread.Owner;
                 ( (WebControl)cntThread.AnonymousName ).Visible = false;
 
-                IList threadPosts = manager.GetPostsByAuthor( thread.Owner );
+                IList authorPosts = manager.GetPostsByAuthor( thread.Owner );
 
-                cntThread.AuthorPostCount.Text = threadPosts.Count.ToString();
+                cntThread.AuthorPostCount.Text = authorPosts.Count.ToString();
                 cntThread.AuthorRole.Text = Roles.IsUserInRole( thread.Owner, "Administrators" ) ? "Administrator" : string.Empty;
             }
 
@@ -1471,8 +1471,8 @@ namespace Telerik.Forums.WebControls.Admin
                 ICategory rawCat = (ICategory)e.Row.DataItem;
                 renameButton.Attributes[ "onclick" ] = "ToggleDiv('renamePopup" + HttpUtility.JavaScriptStringEncode( rawCat.Name ) + "'); return false;";
 
-                IEditableTextControl txtCpnmae = ( IEditableTextControl )e.Row.FindControl( "tbCategoryName" );
-                txtCpnmae.Text = rawCat.Name;
+                IEditableTextControl txtCategoryName = ( IEditableTextControl )e.Row.FindControl( "tbCategoryName" );
+                txtCategoryName.Text = rawCat.Name;
 
                 LinkButton submitRename = ( LinkButton )e.Row.FindControl( "btnSubmitRename" );
                 submitRename.CommandName = "RenameCategory";
@@ -1890,7 +1890,7 @@ namespace Telerik.Forums.WebControls.Admin
             private bool optionalLoaded = false;
 
             private Telerik.Cms.Web.UI.MessageControl msgCtrl;
-            private GridView allGategories;
+            private GridView allCategories;
             private IEditableTextControl categoryName;
             private IButtonControl createCategory;
             private PlaceHolder emptyWindow;
@@ -1904,11 +1904,11 @@ namespace Telerik.Forums.WebControls.Admin
             {
                 get
                 {
-                    if ( allGategories == null )
+                    if ( allCategories == null )
                     {
-                        allGategories = FindRequiredControl<GridView>( "allCategories" );
+                        allCategories = FindRequiredControl<GridView>( "allCategories" );
                     }
-                    return allGategories;
+                    return allCategories;
                 }
             }
 
