@@ -302,16 +302,14 @@ namespace Telerik.Forums.WebControls.Admin
                 }
                 else
                 {
-                    Guid id = Guid.Empty;
-                    id = ParseGuid( Page.Request.QueryString[ "id" ] );
+                    Guid id = ParseGuid( Page.Request.QueryString[ "id" ] );
                     if ( id != Guid.Empty )
                     {
                         mode = Display.ViewForum;
                         selectedForumId = id;
                     }
 
-                    Guid tid = Guid.Empty;
-                    tid = ParseGuid( Page.Request.QueryString[ "tid" ] );
+                    Guid tid = ParseGuid( Page.Request.QueryString[ "tid" ] );
                     if ( tid != Guid.Empty )
                     {
                         mode = Display.ViewThread;
