@@ -272,7 +272,7 @@ namespace Telerik.Forums.WebControls.Admin
 
                     if (ctnCommandPanel.ForumSettingsButton is LinkButton && cp.DisplayMode == PanelDisplay.ForumSettings)
 					{
-                        ((LinkButton)(object)ctnCommandPanel.ForumSettingsButton).CssClass = "sel";
+                        ((LinkButton)ctnCommandPanel.ForumSettingsButton).CssClass = "sel";
 					}
 				}
 				else
