@@ -170,7 +170,7 @@ namespace Telerik.Forums.WebControls.Admin
 
             // The template comes from the provider setting, with DefaultCommandPanelTemplate used
             // when that setting gives none; it is cached until Clear or a provider change.
-            if (tmpCommandPanel == null && tmpCommandPanel == null)
+            if (tmpCommandPanel == null)
                 tmpCommandPanel = ControlUtils.GetTemplate<DefaultCommandPanelTemplate>(manager.Provider.CommandPanelTemplate);
 
             tmpCommandPanel.InstantiateIn(ctnCommandPanel);
