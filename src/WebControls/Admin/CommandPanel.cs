@@ -304,7 +304,7 @@ namespace Telerik.Forums.WebControls.Admin
 		{
 			base.OnLoad (e);
 			
-			((ControlPanel)ControlPanel).ModeChanged += new EventHandler<EventArgs>(ctrlPnl_ForumChanged);
+			((ControlPanel)ControlPanel).ModeChanged += new EventHandler<EventArgs>(ctrlPnl_ModeChanged);
 		}
 
 		private void dataSource_ObjectCreating(object sender, ObjectDataSourceEventArgs e)
@@ -329,7 +329,7 @@ namespace Telerik.Forums.WebControls.Admin
 		/// Maps the panel display to this panel's mode; displays not listed leave the mode as it
 		/// is, but children are rebuilt either way.
 		/// </summary>
-		private void ctrlPnl_ForumChanged(object sender, EventArgs e)
+		private void ctrlPnl_ModeChanged(object sender, EventArgs e)
         {
             ControlPanel cp = (ControlPanel)ControlPanel;
             switch (cp.DisplayMode)
