@@ -405,12 +405,12 @@ namespace Telerik.Forums.WebControls
                 TextBox forumTitle = new TextBox();
                 forumTitle.ID = "forumNameText";
 
-                Label label200 = new Label();
-                label200.Text = Messages.ForumTitle + " *";
-                label200.AssociatedControlID = forumTitle.ID;
+                Label titleLabel = new Label();
+                titleLabel.Text = Messages.ForumTitle + " *";
+                titleLabel.AssociatedControlID = forumTitle.ID;
 
                 title1.Controls.Add(forumTitle);
-                title1.Controls.Add(label200);
+                title1.Controls.Add(titleLabel);
                 edit.Controls.Add(title1);
 
                 //description field
@@ -419,11 +419,11 @@ namespace Telerik.Forums.WebControls
                 forumDescription.ID = "forumDescriptionText";
                 forumDescription.TextMode = TextBoxMode.MultiLine;
 
-                Label label2 = new Label();
-                label2.Text = Messages.Description;
-                label2.AssociatedControlID = forumDescription.ID;
+                Label descriptionLabel = new Label();
+                descriptionLabel.Text = Messages.Description;
+                descriptionLabel.AssociatedControlID = forumDescription.ID;
 
-                description.Controls.Add(label2);
+                description.Controls.Add(descriptionLabel);
                 description.Controls.Add(forumDescription);
                 edit.Controls.Add(description);
 
