@@ -263,7 +263,7 @@ namespace Telerik.Forums.WebControls
                     settingsContainer.Category.Items.FindByText("None").Selected = true;
                 }
 
-                //check the approporiate value for the DenyAnonymous field
+                //check the appropriate value for the DenyAnonymous field
                 if (forum.DenyAnonymous == true)
                 {
                     // The radio lists must contain items with values "Yes" and "No".
@@ -274,7 +274,7 @@ namespace Telerik.Forums.WebControls
                     settingsContainer.DenyAnonymous.Items.FindByValue("No").Selected = true;
                 }
 
-                //check the approporiate value for the ModeratePosts field
+                //check the appropriate value for the ModeratePosts field
                 if (forum.ModeratePosts == true)
                 {
                     settingsContainer.Moderated.Items.FindByValue("Yes").Selected = true;
@@ -380,7 +380,7 @@ namespace Telerik.Forums.WebControls
         }
 
         /// <summary>
-        /// The default template that will be loaded for the user if he doesnt configure a different template.
+        /// The default template that will be loaded for the user if he doesn't configure a different template.
         /// </summary>
         private class DefaultNewForumTemplate : ITemplate
         {
@@ -471,7 +471,7 @@ namespace Telerik.Forums.WebControls
         }//end of default template
 
         /// <summary>
-        /// The default template that will be loaded for the user if he doesnt configure a different template.
+        /// The default template that will be loaded for the user if he doesn't configure a different template.
         /// </summary>
         private class DefaultForumSettingsTemplate : ITemplate
         {
