@@ -263,7 +263,7 @@ namespace Telerik.Forums.WebControls
                     settingsContainer.Category.Items.FindByText("None").Selected = true;
                 }
 
-                //check the approporiate value for the DenyAnonymous field
+                //check the appropriate value for the DenyAnonymous field
                 if (forum.DenyAnonymous == true)
                 {
                     // The radio lists must contain items with values "Yes" and "No".
@@ -274,7 +274,7 @@ namespace Telerik.Forums.WebControls
                     settingsContainer.DenyAnonymous.Items.FindByValue("No").Selected = true;
                 }
 
-                //check the approporiate value for the ModeratePosts field
+                //check the appropriate value for the ModeratePosts field
                 if (forum.ModeratePosts == true)
                 {
                     settingsContainer.Moderated.Items.FindByValue("Yes").Selected = true;
@@ -380,7 +380,7 @@ namespace Telerik.Forums.WebControls
         }
 
         /// <summary>
-        /// The default template that will be loaded for the user if he doesnt configure a different template.
+        /// The default template that will be loaded for the user if he doesn't configure a different template.
         /// </summary>
         private class DefaultNewForumTemplate : ITemplate
         {
@@ -405,12 +405,12 @@ namespace Telerik.Forums.WebControls
                 TextBox forumTitle = new TextBox();
                 forumTitle.ID = "forumNameText";
 
-                Label label200 = new Label();
-                label200.Text = Messages.ForumTitle + " *";
-                label200.AssociatedControlID = forumTitle.ID;
+                Label titleLabel = new Label();
+                titleLabel.Text = Messages.ForumTitle + " *";
+                titleLabel.AssociatedControlID = forumTitle.ID;
 
                 title1.Controls.Add(forumTitle);
-                title1.Controls.Add(label200);
+                title1.Controls.Add(titleLabel);
                 edit.Controls.Add(title1);
 
                 //description field
@@ -419,11 +419,11 @@ namespace Telerik.Forums.WebControls
                 forumDescription.ID = "forumDescriptionText";
                 forumDescription.TextMode = TextBoxMode.MultiLine;
 
-                Label label2 = new Label();
-                label2.Text = Messages.Description;
-                label2.AssociatedControlID = forumDescription.ID;
+                Label descriptionLabel = new Label();
+                descriptionLabel.Text = Messages.Description;
+                descriptionLabel.AssociatedControlID = forumDescription.ID;
 
-                description.Controls.Add(label2);
+                description.Controls.Add(descriptionLabel);
                 description.Controls.Add(forumDescription);
                 edit.Controls.Add(description);
 
@@ -471,7 +471,7 @@ namespace Telerik.Forums.WebControls
         }//end of default template
 
         /// <summary>
-        /// The default template that will be loaded for the user if he doesnt configure a different template.
+        /// The default template that will be loaded for the user if he doesn't configure a different template.
         /// </summary>
         private class DefaultForumSettingsTemplate : ITemplate
         {

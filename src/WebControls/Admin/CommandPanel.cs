@@ -170,7 +170,7 @@ namespace Telerik.Forums.WebControls.Admin
 
             // The template comes from the provider setting, with DefaultCommandPanelTemplate used
             // when that setting gives none; it is cached until Clear or a provider change.
-            if (tmpCommandPanel == null && tmpCommandPanel == null)
+            if (tmpCommandPanel == null)
                 tmpCommandPanel = ControlUtils.GetTemplate<DefaultCommandPanelTemplate>(manager.Provider.CommandPanelTemplate);
 
             tmpCommandPanel.InstantiateIn(ctnCommandPanel);
@@ -272,7 +272,7 @@ namespace Telerik.Forums.WebControls.Admin
 
                     if (ctnCommandPanel.ForumSettingsButton is LinkButton && cp.DisplayMode == PanelDisplay.ForumSettings)
 					{
-                        ((LinkButton)(object)ctnCommandPanel.ForumSettingsButton).CssClass = "sel";
+                        ((LinkButton)ctnCommandPanel.ForumSettingsButton).CssClass = "sel";
 					}
 				}
 				else
@@ -304,7 +304,7 @@ namespace Telerik.Forums.WebControls.Admin
 		{
 			base.OnLoad (e);
 			
-			((ControlPanel)ControlPanel).ModeChanged += new EventHandler<EventArgs>(ctrlPnl_ForumChanged);
+			((ControlPanel)ControlPanel).ModeChanged += new EventHandler<EventArgs>(ctrlPnl_ModeChanged);
 		}
 
 		private void dataSource_ObjectCreating(object sender, ObjectDataSourceEventArgs e)
@@ -329,7 +329,7 @@ namespace Telerik.Forums.WebControls.Admin
 		/// Maps the panel display to this panel's mode; displays not listed leave the mode as it
 		/// is, but children are rebuilt either way.
 		/// </summary>
-		private void ctrlPnl_ForumChanged(object sender, EventArgs e)
+		private void ctrlPnl_ModeChanged(object sender, EventArgs e)
         {
             ControlPanel cp = (ControlPanel)ControlPanel;
             switch (cp.DisplayMode)
