@@ -249,8 +249,8 @@ namespace Telerik.Forums.WebControls
 
             if (row.RowType == DataControlRowType.DataRow)
             {
-                Telerik.Security.WebControls.ManageProfile manager = row.FindControl("lastPostAuthor") as Telerik.Security.WebControls.ManageProfile;
-                manager.Mode = Telerik.Security.WebControls.ManageProfile.Modes.LinkO;
+                Telerik.Security.WebControls.ManageProfile lastPostAuthor = row.FindControl("lastPostAuthor") as Telerik.Security.WebControls.ManageProfile;
+                lastPostAuthor.Mode = Telerik.Security.WebControls.ManageProfile.Modes.LinkO;
             }
         }
 
