@@ -190,8 +190,7 @@ namespace Telerik.Forums.WebControls
 		/// </returns>
 		protected override object SaveControlState()
 		{
-			object[] state = new object[1] { selectedForumID };
-			return state;
+			return new object[1] { selectedForumID };
 		}
 		#endregion
 
