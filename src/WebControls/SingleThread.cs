@@ -279,8 +279,8 @@ namespace Telerik.Forums.WebControls
                 ITextControl authorRole = (ITextControl)item.FindControl("authorRole2");
                 ITextControl authorPostCount = (ITextControl)item.FindControl("authorPostCount2");
 
-                ITextControl tc = (ITextControl)item.FindControl("postContent");
-                tc.Text = LinkParser.ResolveLinks(post.Content, new GetItemUrl(ContentManager.ResolveItemUrl));
+                ITextControl postContent = (ITextControl)item.FindControl("postContent");
+                postContent.Text = LinkParser.ResolveLinks(post.Content, new GetItemUrl(ContentManager.ResolveItemUrl));
 
                 if (string.IsNullOrEmpty(post.Owner))
                 {
