@@ -214,7 +214,7 @@ namespace Telerik.Forums.WebControls
 				}
 				else if (!String.IsNullOrEmpty(HttpContext.Current.Request.QueryString["parent"]))
 				{
-					//	create a new post as response to the the selected post
+					//	create a new post as response to the selected post
 					this.selectedParentID = new Guid(HttpContext.Current.Request.QueryString["parent"]);
 					this.selectedForumID = manager.GetPost(this.selectedParentID).ForumID.ID;
 					if (manager.GetPost(this.selectedParentID).Thread != null)
